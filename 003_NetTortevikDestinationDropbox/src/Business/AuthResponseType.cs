@@ -1,0 +1,11 @@
+namespace Net.Tortevik.Destination.Dropbox.Business
+{
+	/// <summary>
+	/// Shows what form the authorization answer takes, a token or a code.
+	/// </summary>
+	public enum AuthResponseType
+	{
+		Token,
+		Code
+	}
+}
