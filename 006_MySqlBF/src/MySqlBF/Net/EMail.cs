@@ -20,6 +20,14 @@ namespace MySqlBF.Net
         public const string WebLogMailAddress = "weblog@mailservice.example";
         public const string ErrorMailAddress = "errorlog@mailservice.example";
 
+        /// <summary>
+        /// SendMailUrl, or the address in MYSQLBF_SEND_MAIL_URL when that is set.
+        /// </summary>
+        private static string SendMailAddress
+        {
+            get { return Environment.GetEnvironmentVariable("MYSQLBF_SEND_MAIL_URL") ?? SendMailUrl; }
+        }
+
         public static Regex RxMail = new Regex(@"^(([a-zA-Z0-9_'+*$%\^&!\.\-])+\@(([a-zA-Z0-9\-])+\.)+([a-zA-Z0-9:]{2,4})+\s*,{1}\s*)*([a-zA-Z0-9_'+*$%\^&!\.\-])+\@(([a-zA-Z0-9\-])+\.)+([a-zA-Z0-9:]{2,4})+$");
 
         public static void SendEmail(ISmtpInfo smtp, string subject, string body, bool zero, Settings settings, string userId)
@@ -35,7 +43,7 @@ namespace MySqlBF.Net
                 var key = data.LicenseKey;
                 var remoteProvider = new SendMail
                 {
-                    Url = SendMailUrl
+                    Url = SendMailAddress
                 };
                 remoteProvider.SendGuidAndMachineNameWithLocalTime(key, smtp.AddressTo,
                                                                                 subject,
@@ -108,7 +116,7 @@ namespace MySqlBF.Net
             var key = data.LicenseKey;
             SendMail remoteProvider = new SendMail
             {
-                Url = SendMailUrl
+                Url = SendMailAddress
             };
             remoteProvider.SendGuidAndMachineNameWithLocalTime(key, WebLogMailAddress,
                                                                            subject,
@@ -120,10 +128,10 @@ namespace MySqlBF.Net
         {
             SendMail remoteProvider = new SendMail
             {
-                Url = SendMailUrl
+                Url = SendMailAddress
             };
             var data = LicenseData.GetLicenseData(settings);
-            remoteProvider.SendGuidAndMachineNameWithLocalTime(data.LicenseKey, "ErrorMailAddress", "errorlog", text, userId,
+            remoteProvider.SendGuidAndMachineNameWithLocalTime(data.LicenseKey, ErrorMailAddress, "errorlog", text, userId,
                                                                            Environment.MachineName, DateTime.Now);
         }
 

@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using MySqlBF;
+using MySqlBF.Net;
+using Net.Tortevik.BackupCore.Business;
+using Net.Tortevik.BackupCore.Settings;
+using Net.Tortevik.BackupCore.XSerialization;
+using Xunit;
+
+namespace Back.Tests
+{
+    public class MailTests
+    {
+        private static string SaveSmtpJob(string password, string addressTo, bool throughService = false)
+        {
+            string jobFile = StandIns.TempFile("job.xml");
+            Program.Run(new[]
+                            {
+                                "smtp", jobFile, "127.0.0.1", StandIns.Setting("SMTP_SINK_PORT"),
+                                StandIns.Setting("SMTP_SINK_USER"), password, "backup@example.test", addressTo,
+                                "false", throughService.ToString()
+                            });
+            return jobFile;
+        }
+
+        private static string SinkPassword
+        {
+            get { return StandIns.Setting("SMTP_SINK_PASSWORD"); }
+        }
+
+        [Fact]
+        public void ReportMailReachesTheSmtpSink()
+        {
+            string subject = "Report " + Guid.NewGuid();
+            Program.Run(new[] {"mail", SaveSmtpJob(SinkPassword, "admin@example.test"), subject, "Backup done"});
+
+            string messages = StandIns.Get("/smtp/messages");
+            Assert.Contains("Subject: " + subject, messages);
+            Assert.Contains("Backup done", messages);
+        }
+
+        [Fact]
+        public void ReportMailThroughTheWebServiceCarriesTheLicenceKey()
+        {
+            var settings = new Settings(StandIns.TempFile("Settings.xml"));
+            settings.SetString("LicenseKey", "key-" + Guid.NewGuid());
+            Job job = Program.LoadJob(SaveSmtpJob(SinkPassword, "admin@example.test", true));
+
+            EMail.SendEmail(job.Smtp, "Service report", "Backup done", job.SendThroughMailService, settings, "user1");
+
+            Assert.Contains("\"guid\":\"" + settings.GetString("LicenseKey", null) + "\",\"address\":\"admin@example.test\"",
+                            StandIns.Get("/mailservice/messages"));
+        }
+
+        [Fact]
+        public void WebLogAndFeedbackGoToTheirAddresses()
+        {
+            string mark = Guid.NewGuid().ToString();
+            Program.Run(new[] {"weblog", "Web log", mark});
+            Program.Run(new[] {"feedback", mark + "!"});
+
+            string messages = StandIns.Get("/mailservice/messages");
+            Assert.Contains("\"address\":\"" + EMail.WebLogMailAddress + "\",\"subject\":\"Web log\",\"body\":\"" + mark + "\"", messages);
+            Assert.Contains("\"address\":\"" + EMail.ErrorMailAddress + "\",\"subject\":\"errorlog\",\"body\":\"" + mark + "!\"", messages);
+        }
+
+        [Fact]
+        public void JobFileKeepsThePasswordEncrypted()
+        {
+            string jobFile = SaveSmtpJob("p@ss word", "admin@example.test");
+
+            string text = File.ReadAllText(jobFile);
+            Assert.Contains("SmtpPassword=\"SBFCode:", text);
+            Assert.DoesNotContain("p@ss word", text);
+            Assert.Equal("p@ss word", Program.LoadJob(jobFile).Smtp.SmtpPassword);
+        }
+
+        [Fact]
+        public void UnversionedJobFileIsUpgradedAndRead()
+        {
+            string jobFile = StandIns.TempFile("old.xml");
+            File.WriteAllText(jobFile, "<Job SendThroughMailService=\"true\"><Smtp SmtpServer=\"mail.example.test\" SmtpPort=\"465\" SmtpPassword=\"plain\" /></Job>");
+
+            Job job = Program.LoadJob(jobFile);
+
+            Assert.True(job.SendThroughMailService);
+            Assert.Equal("mail.example.test", job.Smtp.SmtpServer);
+            Assert.Equal(465, job.Smtp.SmtpPort);
+            Assert.Equal("plain", job.Smtp.SmtpPassword);
+        }
+
+        [Fact]
+        public void TestSmtpPassesAndReportsAWrongPassword()
+        {
+            int port = int.Parse(StandIns.Setting("SMTP_SINK_PORT"));
+            string user = StandIns.Setting("SMTP_SINK_USER");
+
+            Assert.Equal(0, EMail.TestSmtp("127.0.0.1", port, user, SinkPassword, false));
+            int code = EMail.TestSmtp("127.0.0.1", port, user, "wrong", false);
+            Assert.Equal(535, code);
+            Assert.Contains("Incorrect password or account name", EMail.ResolveSmtpError(code));
+        }
+
+        [Fact]
+        public void RejectedRecipientIsReported()
+        {
+            var e = Assert.Throws<InvalidOperationException>(() => Program.Run(new[]
+                {"mail", SaveSmtpJob(SinkPassword, "nobody@elsewhere.test"), "Report", "Body"}));
+
+            Assert.StartsWith("The recipient(s) was rejected: nobody@elsewhere.test", e.Message);
+        }
+
+        [Fact]
+        public void DamagedEncryptedPasswordIsRefused()
+        {
+            string jobFile = StandIns.TempFile("damaged.xml");
+            File.WriteAllText(jobFile, "<Job xmlns:tortevik=\"" + XdSerializer.TortevikSpace +
+                                       "\" tortevik:version=\"1\"><Smtp SmtpPassword=\"SBFCode:AAAA\" /></Job>");
+
+            Assert.Throws<PasswordProtectionException>(() => Program.LoadJob(jobFile));
+        }
+    }
+}
