@@ -13,28 +13,24 @@ namespace Back.Tests
     {
         private static string SaveSmtpJob(string password, string addressTo, bool throughService = false)
         {
-            string jobFile = StandIns.TempFile("job.xml");
-            Program.Run(new[]
-                            {
-                                "smtp", jobFile, "127.0.0.1", StandIns.Setting("SMTP_SINK_PORT"),
-                                StandIns.Setting("SMTP_SINK_USER"), password, "backup@example.test", addressTo,
-                                "false", throughService.ToString()
-                            });
+            string jobFile = Tools.TempFile("job.xml");
+            Tools.Run("smtp", jobFile, "127.0.0.1", Tools.Setting("SMTP_SINK_PORT"), Tools.Setting("SMTP_SINK_USER"),
+                      password, "backup@example.test", addressTo, "false", throughService.ToString());
             return jobFile;
         }
 
         private static string SinkPassword
         {
-            get { return StandIns.Setting("SMTP_SINK_PASSWORD"); }
+            get { return Tools.Setting("SMTP_SINK_PASSWORD"); }
         }
 
         [Fact]
         public void ReportMailReachesTheSmtpSink()
         {
             string subject = "Report " + Guid.NewGuid();
-            Program.Run(new[] {"mail", SaveSmtpJob(SinkPassword, "admin@example.test"), subject, "Backup done"});
+            Tools.Run("mail", SaveSmtpJob(SinkPassword, "admin@example.test"), subject, "Backup done");
 
-            string messages = StandIns.Get("/smtp/messages");
+            string messages = Tools.Get("/smtp/messages");
             Assert.Contains("Subject: " + subject, messages);
             Assert.Contains("Backup done", messages);
         }
@@ -42,24 +38,24 @@ namespace Back.Tests
         [Fact]
         public void ReportMailThroughTheWebServiceCarriesTheLicenceKey()
         {
-            var settings = new Settings(StandIns.TempFile("Settings.xml"));
+            var settings = new Settings(Tools.TempFile("Settings.xml"));
             settings.SetString("LicenseKey", "key-" + Guid.NewGuid());
             Job job = Program.LoadJob(SaveSmtpJob(SinkPassword, "admin@example.test", true));
 
             EMail.SendEmail(job.Smtp, "Service report", "Backup done", job.SendThroughMailService, settings, "user1");
 
             Assert.Contains("\"guid\":\"" + settings.GetString("LicenseKey", null) + "\",\"address\":\"admin@example.test\"",
-                            StandIns.Get("/mailservice/messages"));
+                            Tools.Get("/mailservice/messages"));
         }
 
         [Fact]
         public void WebLogAndFeedbackGoToTheirAddresses()
         {
             string mark = Guid.NewGuid().ToString();
-            Program.Run(new[] {"weblog", "Web log", mark});
-            Program.Run(new[] {"feedback", mark + "!"});
+            Tools.Run("weblog", "Web log", mark);
+            Tools.Run("feedback", mark + "!");
 
-            string messages = StandIns.Get("/mailservice/messages");
+            string messages = Tools.Get("/mailservice/messages");
             Assert.Contains("\"address\":\"" + EMail.WebLogMailAddress + "\",\"subject\":\"Web log\",\"body\":\"" + mark + "\"", messages);
             Assert.Contains("\"address\":\"" + EMail.ErrorMailAddress + "\",\"subject\":\"errorlog\",\"body\":\"" + mark + "!\"", messages);
         }
@@ -78,7 +74,7 @@ namespace Back.Tests
         [Fact]
         public void UnversionedJobFileIsUpgradedAndRead()
         {
-            string jobFile = StandIns.TempFile("old.xml");
+            string jobFile = Tools.TempFile("old.xml");
             File.WriteAllText(jobFile, "<Job SendThroughMailService=\"true\"><Smtp SmtpServer=\"mail.example.test\" SmtpPort=\"465\" SmtpPassword=\"plain\" /></Job>");
 
             Job job = Program.LoadJob(jobFile);
@@ -92,8 +88,8 @@ namespace Back.Tests
         [Fact]
         public void TestSmtpPassesAndReportsAWrongPassword()
         {
-            int port = int.Parse(StandIns.Setting("SMTP_SINK_PORT"));
-            string user = StandIns.Setting("SMTP_SINK_USER");
+            int port = int.Parse(Tools.Setting("SMTP_SINK_PORT"));
+            string user = Tools.Setting("SMTP_SINK_USER");
 
             Assert.Equal(0, EMail.TestSmtp("127.0.0.1", port, user, SinkPassword, false));
             int code = EMail.TestSmtp("127.0.0.1", port, user, "wrong", false);
@@ -104,8 +100,8 @@ namespace Back.Tests
         [Fact]
         public void RejectedRecipientIsReported()
         {
-            var e = Assert.Throws<InvalidOperationException>(() => Program.Run(new[]
-                {"mail", SaveSmtpJob(SinkPassword, "nobody@elsewhere.test"), "Report", "Body"}));
+            var e = Assert.Throws<InvalidOperationException>(() =>
+                Tools.Run("mail", SaveSmtpJob(SinkPassword, "nobody@elsewhere.test"), "Report", "Body"));
 
             Assert.StartsWith("The recipient(s) was rejected: nobody@elsewhere.test", e.Message);
         }
@@ -113,7 +109,7 @@ namespace Back.Tests
         [Fact]
         public void DamagedEncryptedPasswordIsRefused()
         {
-            string jobFile = StandIns.TempFile("damaged.xml");
+            string jobFile = Tools.TempFile("damaged.xml");
             File.WriteAllText(jobFile, "<Job xmlns:tortevik=\"" + XdSerializer.TortevikSpace +
                                        "\" tortevik:version=\"1\"><Smtp SmtpPassword=\"SBFCode:AAAA\" /></Job>");
 

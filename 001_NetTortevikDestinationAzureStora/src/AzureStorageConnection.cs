@@ -1,3 +1,4 @@
+using System;
 using Net.Tortevik.Destination.Core;
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Auth;
@@ -84,8 +85,12 @@ namespace Net.Tortevik.Destination.AzureStorage
 			// null and the next line throws NullReferenceException.
 			var configuration = Destination.Configuration as AzureStorageConfiguration;
 			var credentials = new StorageCredentials(configuration.AccountName, configuration.AccessKey);
-			// UseHttps selects the scheme of the endpoints the account builds.
-			var account = new CloudStorageAccount(credentials, configuration.UseHttps);
+			// UseHttps selects the scheme of the endpoints the account builds, unless
+			// AZURESTORAGE_BLOB_URI gives the blob endpoint.
+			var blobUri = Environment.GetEnvironmentVariable("AZURESTORAGE_BLOB_URI");
+			var account = string.IsNullOrEmpty(blobUri)
+				? new CloudStorageAccount(credentials, configuration.UseHttps)
+				: new CloudStorageAccount(credentials, new Uri(blobUri), null, null, null);
 			var blobClient = account.CreateCloudBlobClient();
 			return blobClient;
 		}

@@ -5,6 +5,7 @@ using Net.Tortevik.Destination.AzureStorage.Properties;
 using Net.Tortevik.Destination.AzureStorage.Resources;
 using Net.Tortevik.Destination.Core;
 using Net.Tortevik.Destination.License;
+using LicenseProvider = Net.Tortevik.Destination.License.LicenseProvider;
 
 namespace Net.Tortevik.Destination.AzureStorage
 {

@@ -314,7 +314,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 					// names fit the mask are kept.
 					var items = resultSegment.Results
 						.OfType<CloudBlockBlob>()
-						.Where(x => IsFitMask(x.Name, searchPattern))
+						.Where(x => IsFitMask(ExtractFileName(x.Name), searchPattern))
 						.Select<CloudBlockBlob, IRemoteFileInfo>(BlobToRemoteFileInfo);
 					result.AddRange(items);
 					continuationToken = resultSegment.ContinuationToken;

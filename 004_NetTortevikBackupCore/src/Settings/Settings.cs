@@ -29,9 +29,15 @@ namespace Net.Tortevik.BackupCore.Settings
             return _values.TryGetValue(key, out value) ? value : defaultValue;
         }
 
+        /// <summary>
+        /// Keeps the value under the key; a null value removes the key.
+        /// </summary>
         public void SetString(string key, string value)
         {
-            _values[key] = value;
+            if (value == null)
+                _values.Remove(key);
+            else
+                _values[key] = value;
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FileName)));
             new XElement("Settings", _values.Select(x => new XElement("Setting", new XAttribute("Name", x.Key), x.Value)))
                 .Save(FileName);

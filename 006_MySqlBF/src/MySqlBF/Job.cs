@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Xml.Serialization;
 using Net.Tortevik.BackupCore.Business;
+using Net.Tortevik.Destination.Core;
 
 namespace MySqlBF
 {
@@ -8,6 +10,18 @@ namespace MySqlBF
     /// </summary>
     public class Job
     {
+        public Job()
+        {
+            Destinations = new List<IDestinationConfiguration>();
+        }
+
+        /// <summary>
+        /// Where the job stores its backups; each item is read back as its own configuration type.
+        /// </summary>
+        [XmlArray("Destinations")]
+        [XmlArrayItem("Destination")]
+        public List<IDestinationConfiguration> Destinations { get; set; }
+
         /// <summary>
         /// Where the job's report mail goes.
         /// </summary>

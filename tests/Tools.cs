@@ -1,13 +1,15 @@
 using System;
 using System.IO;
 using System.Net;
+using MySqlBF;
 
 namespace Back.Tests
 {
     /// <summary>
-    /// Reads what the stand-ins (started by stubs/start, addresses in stubs/standins.env) were sent.
+    /// Runs the program's commands and reads what the stand-ins (started by stubs/start, addresses in
+    /// stubs/standins.env) were sent.
     /// </summary>
-    internal static class StandIns
+    internal static class Tools
     {
         public static string Get(string path)
         {
@@ -15,6 +17,13 @@ namespace Back.Tests
             {
                 return client.DownloadString(Environment.GetEnvironmentVariable("STANDINS_URL") + path);
             }
+        }
+
+        public static string Run(params string[] args)
+        {
+            var output = new StringWriter();
+            Program.Run(args, output);
+            return output.ToString();
         }
 
         public static string Setting(string name)

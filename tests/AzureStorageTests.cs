@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using System.Linq;
+using MySqlBF;
+using Net.Tortevik.Destination.AzureStorage;
+using Net.Tortevik.Destination.Core;
+using Net.Tortevik.Destination.Data;
+using Xunit;
+
+namespace Back.Tests
+{
+    public class AzureStorageTests
+    {
+        private readonly string _jobFile = Tools.TempFile("azure.xml");
+
+        public AzureStorageTests()
+        {
+            var job = new Job();
+            job.Destinations.Add(new AzureStorageConfiguration
+                                     {
+                                         AccountName = Tools.Setting("AZURITE_ACCOUNT"),
+                                         AccessKey = Tools.Setting("AZURITE_KEY"),
+                                         ContainerName = "c" + Guid.NewGuid().ToString("N"),
+                                         Path = "daily",
+                                         UseHttps = false
+                                     });
+            Program.SaveJob(_jobFile, job);
+        }
+
+        private static string LocalFile(string name, string content)
+        {
+            string path = Tools.TempFile(name);
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        [Fact]
+        public void BackedUpFilesAreListedByMask()
+        {
+            Tools.Run("backup", _jobFile, "1", LocalFile("db1.sql", "one"));
+            Tools.Run("backup", _jobFile, "1", LocalFile("db2.sql", "two"), "nested/db2.sql");
+            Tools.Run("backup", _jobFile, "1", LocalFile("notes.txt", "three"));
+
+            Assert.Equal(new[] {"db1.sql"}, ListedNames("", "*.sql"));
+            Assert.Equal(new[] {"notes.txt"}, ListedNames("", "no?es.*"));
+            Assert.Empty(ListedNames("", "db?.txt"));
+            Assert.Equal(new[] {"db2.sql"}, ListedNames("nested", "*"));
+        }
+
+        private string[] ListedNames(string path, string mask)
+        {
+            return Tools.Run("list", _jobFile, "1", path, mask).Split(new[] {'\n'}, StringSplitOptions.RemoveEmptyEntries)
+                .Select(x => x.Split('\t')[0]).ToArray();
+        }
+
+        [Fact]
+        public void VerifyReportsADifferentSize()
+        {
+            string localFile = LocalFile("db.sql", "12345");
+            Tools.Run("backup", _jobFile, "1", localFile);
+            Assert.Contains("Verified", Tools.Run("verify", _jobFile, "1", localFile));
+
+            File.WriteAllText(localFile, "1234567");
+            Assert.Contains("The remote file has 5 bytes, the local file 7 bytes.", Tools.Run("verify", _jobFile, "1", localFile));
+        }
+
+        [Fact]
+        public void DeleteRemovesOneFile()
+        {
+            Tools.Run("backup", _jobFile, "1", LocalFile("a.sql", "a"));
+            Tools.Run("backup", _jobFile, "1", LocalFile("b.sql", "b"));
+
+            Tools.Run("delete", _jobFile, "1", "a.sql");
+
+            Assert.Equal(new[] {"b.sql"}, ListedNames("", "*"));
+        }
+
+        [Fact]
+        public void DestinationTestPasses()
+        {
+            Assert.Contains("The Azure Storage destination works.", Tools.Run("test", _jobFile, "1"));
+            Assert.Empty(ListedNames("", "*"));
+        }
+
+        [Fact]
+        public void JobFileKeepsTheKeyEncryptedAndTheType()
+        {
+            string text = File.ReadAllText(_jobFile);
+            Assert.Contains("Type=\"" + typeof (AzureStorageConfiguration).FullName + "\"", text);
+            Assert.DoesNotContain(Tools.Setting("AZURITE_KEY"), text);
+
+            var configuration = Assert.IsType<AzureStorageConfiguration>(Program.LoadJob(_jobFile).Destinations.Single());
+            Assert.Equal(Tools.Setting("AZURITE_KEY"), configuration.AccessKey);
+            Assert.Equal("daily", configuration.Path);
+        }
+
+        [Fact]
+        public void EachContainerNameRuleHasItsMessage()
+        {
+            var configuration = new AzureStorageConfiguration {AccountName = "a", AccessKey = "k", JobDescription = Program.JobDescription};
+            IDestinationConsistency consistency = configuration.CreateDestination().Consistency;
+            Func<string, string[]> codes = name =>
+                {
+                    configuration.ContainerName = name;
+                    consistency.CheckConsistency();
+                    return consistency.Messages.Select(x => x.Code).OrderBy(x => x).ToArray();
+                };
+
+            Assert.Equal(new[] {"containerName-Empty"}, codes(""));
+            Assert.Equal(new[] {"containerName-Length"}, codes("ab"));
+            Assert.Equal(new[] {"containerName-Case", "containerName-Rule"}, codes("Backups"));
+            Assert.Equal(new[] {"containerName-Rule"}, codes("my--box"));
+            Assert.Empty(codes("my-box1"));
+        }
+
+        [Fact]
+        public void CheckExecutionRefusesLicensedBelowLevelThree()
+        {
+            var configuration = new AzureStorageConfiguration {JobDescription = Program.JobDescription};
+            string message;
+            Assert.True(configuration.CreateDestination().CheckExecution(out message));
+
+            configuration.JobDescription = new JobDescription {ExecutionMode = ApplicationExecutionMode.Licensed, LicenseLevel = 2};
+            Assert.False(configuration.CreateDestination().CheckExecution(out message));
+            Assert.Contains("You need at least \"Level 3\" license", message);
+        }
+
+        [Fact]
+        public void KeepInfoKeepsOnlyRecentBackups()
+        {
+            var now = new DateTime(2026, 12, 13);
+            Func<int, FileType, IRemoteFileInfo> file = (age, type) => new DefaultRemoteFileInfo
+                {
+                    Type = type,
+                    Attributes = new DefaultRemoteFileAttributes {UpdatedDateTime = now.AddDays(-age)}
+                };
+            var keepInfo = new KeepInfo {Enabled = true, Days = 7};
+
+            Assert.True(keepInfo.Keeps(file(7, FileType.File), now));
+            Assert.False(keepInfo.Keeps(file(8, FileType.File), now));
+            Assert.True(keepInfo.Keeps(file(8, FileType.Folder), now));
+            Assert.True(new KeepInfo {Enabled = false, Days = 7}.Keeps(file(30, FileType.File), now));
+        }
+    }
+}
