@@ -46,7 +46,7 @@ namespace MySqlBF
   testsmtp JOB                                             tests the job's SMTP settings
   weblog SUBJECT BODY                                      sends a web log
   feedback TEXT                                            sends feedback
-  configure JOB KIND                                       adds a destination (" + "azure" + @") in a window
+  configure JOB KIND                                       adds a destination of a KIND in a window
   text JOB                                                 lists the destinations with their consistency messages
   test JOB N                                               tests a destination
   backup JOB N FILE [REMOTEPATH]                           backs a file up, verifies it, deletes expired backups
@@ -166,6 +166,7 @@ namespace MySqlBF
                     break;
                 default:
                     output.WriteLine(Usage);
+                    output.WriteLine("KIND: " + string.Join(", ", DestinationKinds.Keys));
                     break;
             }
         }

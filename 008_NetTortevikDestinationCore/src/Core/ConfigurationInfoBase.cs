@@ -37,13 +37,28 @@ namespace Net.Tortevik.Destination.Core
 			{
 				if (_configuration != null)
 				{
+					_configuration.PropertyChanged -= OnDestinationIdChanged;
 					DropConfiguration(_configuration);
 				}
 				_configuration = value;
 				if (_configuration != null)
 				{
 					SetConfiguration(_configuration);
+					_configuration.PropertyChanged += OnDestinationIdChanged;
 				}
+			}
+		}
+
+		/// <summary>
+		/// The external data belong to another destination once the id changes (as when the job file
+		/// is read): the configuration is attached again to evaluate them.
+		/// </summary>
+		private void OnDestinationIdChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == "DestinationId")
+			{
+				DropConfiguration(_configuration);
+				SetConfiguration(_configuration);
 			}
 		}
 

@@ -14,6 +14,7 @@ namespace Net.Tortevik.Destination.Core
 
 		private IConfigurationInfo<IDestinationConfiguration> _configurationInfo;
 		private Control _configurationControl;
+		private Guid _destinationId;
 
 		#endregion
 
@@ -32,7 +33,18 @@ namespace Net.Tortevik.Destination.Core
 		/// Identifies the destination; its data outside the job file is kept under it.
 		/// </summary>
 		[XmlAttribute("DestinationId")]
-		public Guid DestinationId { get; set; }
+		public Guid DestinationId
+		{
+			get { return _destinationId; }
+			set
+			{
+				if (_destinationId != value)
+				{
+					_destinationId = value;
+					RaisePropertyChanged("DestinationId");
+				}
+			}
+		}
 
 		public IConfigurationInfo<IDestinationConfiguration> ConfigurationInfo
 		{
