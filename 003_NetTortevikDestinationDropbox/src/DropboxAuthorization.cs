@@ -11,7 +11,7 @@ namespace Net.Tortevik.Destination.Dropbox
 {
     public static class DropboxAuthorization
     {
-        private const string TokenFromOAuth1Location = "https://api.dropbox.com/1/oauth2/token_from_oauth1";
+        private const string TokenFromOAuth1Location = "/1/oauth2/token_from_oauth1";
 
         /// <summary>
         /// Exchanges the OAuth1 credentials held by the given client for an OAuth2 token; the body
@@ -21,7 +21,7 @@ namespace Net.Tortevik.Destination.Dropbox
         {
             try
             {
-                return dropbox.RestOperations.Execute(TokenFromOAuth1Location, HttpMethod.POST, null,
+                return dropbox.RestOperations.Execute((Environment.GetEnvironmentVariable("DROPBOX_API_URI") ?? ServiceConnection.ApiLocation) + TokenFromOAuth1Location, HttpMethod.POST, null,
                     new JsonDataExtractor<OAuth2Token>());
             }
             catch (Exception ex)

@@ -161,7 +161,7 @@ namespace Net.Tortevik.Destination.Dropbox {
     private void UpdateStatusImage() {
       var ctrl = CurrentAuthControl;
       if (ctrl == this.AuthorizeControl || ctrl == this.ProfileControl || ctrl == this.WaitingAuthorizationControl) {
-        statusPictureBox.Image = Resources.dropbox_100;
+        statusPictureBox.Image = Properties.Resources.dropbox_100;
       }
     }
 
@@ -212,8 +212,8 @@ namespace Net.Tortevik.Destination.Dropbox {
       settings.AccessToken = e.AccessToken.Value;
       settings.AccessSecret = e.AccessToken.Secret;
 
-      // We need to create template for accessing API
-      var template = new DropboxTemplate(Business.AppData.GetAppKey(), Business.AppData.GetAppSecret(), e.AccessToken.Value, e.AccessToken.Secret, AccessLevel.Full);
+      // The API client signs with the app key that the tokens were issued to
+      var template = DropboxDestinationConnection.GetApi(e.AccessToken.Value, e.AccessToken.Secret);
       // The OAuth1 pair is also converted to a newer token and stored alongside it.
       settings.Auth2Token = DropboxAuthorization.GetTokenFromOAuth1(template);
 

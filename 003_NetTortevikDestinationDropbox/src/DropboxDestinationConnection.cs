@@ -5,6 +5,8 @@ using Spring.Social.Dropbox.Connect;
 using Spring.Social.OAuth1;
 using Net.Tortevik.Destination.Core;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Back.Tests")]
+
 namespace Net.Tortevik.Destination.Dropbox
 {
     public sealed class DropboxDestinationConnection : DestinationConnectionBase

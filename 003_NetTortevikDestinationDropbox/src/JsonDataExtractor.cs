@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using RestSharp;
-using RestSharp.Deserializers;
+using RestSharp.Serialization.Json;
 using Spring.Http;
 using Spring.Http.Client;
 using Spring.Rest.Client;

@@ -45,7 +45,7 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                 if (_client == null)
                     lock (_syncRoot)
                         if (_client == null)
-                            _client = new RestClient("https://api.dropbox.com")
+                            _client = new RestClient(Environment.GetEnvironmentVariable("DROPBOX_API_URI") ?? "https://api.dropbox.com")
                             {
                                 Authenticator = new DropboxAuthenticator(OnGetTokenInfo),
                             };
@@ -62,7 +62,7 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                 if (_contentClient == null)
                     lock (_syncRoot)
                         if (_contentClient == null)
-                            _contentClient = new RestClient("https://api-content.dropbox.com")
+                            _contentClient = new RestClient(Environment.GetEnvironmentVariable("DROPBOX_CONTENT_URI") ?? "https://api-content.dropbox.com")
                             {
                                 Authenticator = new DropboxAuthenticator(OnGetTokenInfo),
                             };
@@ -81,12 +81,7 @@ namespace Net.Tortevik.Destination.Dropbox.Business
         /// instead.
         /// </summary>
         internal Parameter CreateRootFolderParameter(ParameterType type = ParameterType.UrlSegment)
-            => new Parameter
-            {
-                Name  = "root",
-                Value = ServiceConnection.GetRootFolderName(this.RootFolder),
-                Type  = type,
-            };
+            => new Parameter("root", ServiceConnection.GetRootFolderName(this.RootFolder), type);
 
         public override string ToString() => $"Dropbox:{this.RootFolder}";
     }

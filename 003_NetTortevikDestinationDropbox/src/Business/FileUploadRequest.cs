@@ -239,7 +239,8 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                                     string.Format
                                     (
                                         LocalStrings.FileUploadEmptyDataMessage,
-                                        fileInfo.FullName
+                                        fileInfo.FullName,
+                                        "response"
                                     )
                                 );
                             }
@@ -375,7 +376,8 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                 string.Format
                 (
                     LocalStrings.FileUploadEmptyIdMessage,
-                    fileInfo.FullName
+                    fileInfo.FullName,
+                    ServiceConnection.UploadIdParamName
                 )
             );
         }

@@ -54,12 +54,7 @@ namespace Net.Tortevik.Destination.Dropbox.Business
 		/// </summary>
 		internal static Parameter CreateApiVersionParameter()
 		{
-			return new Parameter
-			{
-				Name = ApiVersionParamName,
-				Value = ApiVersion,
-				Type = ParameterType.UrlSegment
-			};
+			return new Parameter(ApiVersionParamName, ApiVersion, ParameterType.UrlSegment);
 		}
 
 		internal static string GetRootFolderName(RootFolder rootFolder)
