@@ -27,36 +27,23 @@ namespace Back.Tests
             Program.SaveJob(_jobFile, job);
         }
 
-        private static string LocalFile(string name, string content)
-        {
-            string path = Tools.TempFile(name);
-            File.WriteAllText(path, content);
-            return path;
-        }
-
         [Fact]
         public void BackedUpFilesAreListedByMask()
         {
-            Tools.Run("backup", _jobFile, "1", LocalFile("db1.sql", "one"));
-            Tools.Run("backup", _jobFile, "1", LocalFile("db2.sql", "two"), "nested/db2.sql");
-            Tools.Run("backup", _jobFile, "1", LocalFile("notes.txt", "three"));
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db1.sql", "one"));
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db2.sql", "two"), "nested/db2.sql");
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("notes.txt", "three"));
 
-            Assert.Equal(new[] {"db1.sql"}, ListedNames("", "*.sql"));
-            Assert.Equal(new[] {"notes.txt"}, ListedNames("", "no?es.*"));
-            Assert.Empty(ListedNames("", "db?.txt"));
-            Assert.Equal(new[] {"db2.sql"}, ListedNames("nested", "*"));
-        }
-
-        private string[] ListedNames(string path, string mask)
-        {
-            return Tools.Run("list", _jobFile, "1", path, mask).Split(new[] {'\n'}, StringSplitOptions.RemoveEmptyEntries)
-                .Select(x => x.Split('\t')[0]).ToArray();
+            Assert.Equal(new[] {"db1.sql"}, Tools.ListedNames(_jobFile, "", "*.sql"));
+            Assert.Equal(new[] {"notes.txt"}, Tools.ListedNames(_jobFile, "", "no?es.*"));
+            Assert.Empty(Tools.ListedNames(_jobFile, "", "db?.txt"));
+            Assert.Equal(new[] {"db2.sql"}, Tools.ListedNames(_jobFile, "nested", "*"));
         }
 
         [Fact]
         public void VerifyReportsADifferentSize()
         {
-            string localFile = LocalFile("db.sql", "12345");
+            string localFile = Tools.LocalFile("db.sql", "12345");
             Tools.Run("backup", _jobFile, "1", localFile);
             Assert.Contains("Verified", Tools.Run("verify", _jobFile, "1", localFile));
 
@@ -67,19 +54,19 @@ namespace Back.Tests
         [Fact]
         public void DeleteRemovesOneFile()
         {
-            Tools.Run("backup", _jobFile, "1", LocalFile("a.sql", "a"));
-            Tools.Run("backup", _jobFile, "1", LocalFile("b.sql", "b"));
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("a.sql", "a"));
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("b.sql", "b"));
 
             Tools.Run("delete", _jobFile, "1", "a.sql");
 
-            Assert.Equal(new[] {"b.sql"}, ListedNames("", "*"));
+            Assert.Equal(new[] {"b.sql"}, Tools.ListedNames(_jobFile, "", "*"));
         }
 
         [Fact]
         public void DestinationTestPasses()
         {
             Assert.Contains("The Azure Storage destination works.", Tools.Run("test", _jobFile, "1"));
-            Assert.Empty(ListedNames("", "*"));
+            Assert.Empty(Tools.ListedNames(_jobFile, "", "*"));
         }
 
         [Fact]

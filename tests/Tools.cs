@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using MySqlBF;
 
@@ -36,6 +37,21 @@ namespace Back.Tests
             string folder = Path.Combine(Path.GetTempPath(), "Back.Tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return Path.Combine(folder, name);
+        }
+
+        /// <summary>A new local file with the content.</summary>
+        public static string LocalFile(string name, string content)
+        {
+            string path = TempFile(name);
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        /// <summary>The names the list command gives for a folder and mask of the job's first destination.</summary>
+        public static string[] ListedNames(string jobFile, string path, string mask)
+        {
+            return Run("list", jobFile, "1", path, mask).Split(new[] {'\n'}, StringSplitOptions.RemoveEmptyEntries)
+                .Select(x => x.Split('\t')[0]).ToArray();
         }
     }
 }

@@ -28,9 +28,16 @@ namespace Net.Tortevik.Destination.Dropbox.Controls {
     public event EventHandler<AppAuthorizationEventArgs> AppAuthorization;
 
     public void UpdateData() {
-      // Without a job description the text stays as it is, {0} included.
-      var jobDescription = OnGetJobDescription?.Invoke();
-      messageLabel.Text = jobDescription != null ? string.Format(_messageFormat, jobDescription.ProductName) : _messageFormat;
+      messageLabel.Text = FormatMessage(_messageFormat, OnGetJobDescription);
+    }
+
+    /// <summary>
+    /// Fills the product name into a sign-in text; without a job description the text stays as it
+    /// is, {0} included.
+    /// </summary>
+    internal static string FormatMessage(string format, Func<JobDescription> onGetJobDescription) {
+      var jobDescription = onGetJobDescription?.Invoke();
+      return jobDescription != null ? string.Format(format, jobDescription.ProductName) : format;
     }
 
     private void OnLoad(object sender, EventArgs e) {

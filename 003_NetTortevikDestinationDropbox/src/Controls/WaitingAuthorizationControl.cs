@@ -28,9 +28,7 @@ namespace Net.Tortevik.Destination.Dropbox.Controls {
     public event EventHandler<AuthorizationCompletedEventArgs> AuthorizationCompleted;
 
     public void UpdateData() {
-      // Without a job description the text stays as it is, {0} included.
-      var jobDescription = OnGetJobDescription?.Invoke();
-      messageLabel.Text = jobDescription != null ? string.Format(_messageFormat, jobDescription.ProductName) : _messageFormat;
+      messageLabel.Text = AuthorizeControl.FormatMessage(_messageFormat, OnGetJobDescription);
     }
 
     private void OnLoad(object sender, EventArgs e) {

@@ -2,7 +2,8 @@
 namespace Net.Tortevik.Destination.Core
 {
 	/// <summary>
-	/// A destination whose connection, consistency, files and test are created on first use.
+	/// A destination whose connection, consistency, files and test are created on first use, once even when
+	/// a background thread (a destination's text) asks for them at the same time.
 	/// </summary>
 	public abstract class BackupDestinationBase : NotifyPropertyChangedBase, IBackupDestination
 	{
@@ -15,6 +16,7 @@ namespace Net.Tortevik.Destination.Core
 		private IDestinationTest _test;
 		private IDestinationLogger _logger;
 		private bool _isBusy;
+		private readonly object _syncRoot = new object();
 
 		#endregion
 
@@ -41,22 +43,22 @@ namespace Net.Tortevik.Destination.Core
 
 		public IDestinationConnection Connection
 		{
-			get { return _connection ?? (_connection = CreateConnection()); }
+			get { lock (_syncRoot) return _connection ?? (_connection = CreateConnection()); }
 		}
 
 		public IDestinationConsistency Consistency
 		{
-			get { return _consistency ?? (_consistency = CreateConsistency()); }
+			get { lock (_syncRoot) return _consistency ?? (_consistency = CreateConsistency()); }
 		}
 
 		public IDestinationFiles Files
 		{
-			get { return _files ?? (_files = CreateDestinationFiles()); }
+			get { lock (_syncRoot) return _files ?? (_files = CreateDestinationFiles()); }
 		}
 
 		public IDestinationTest Test
 		{
-			get { return _test ?? (_test = CreateTest()); }
+			get { lock (_syncRoot) return _test ?? (_test = CreateTest()); }
 		}
 
 		public IDestinationLogger Logger
