@@ -216,7 +216,7 @@ namespace Net.Tortevik.Destination.Boxcom
                 }
                 if (boxItem == null)
                 {
-                    message = string.Format(LocalStrings.ErrorFile0NotFound, fileName);
+                    message = string.Format(LocalStrings.ErrorFile0NotFound, remotePath);
                     return false;
                 }
                 BoxFileInfo fileInfo = null;

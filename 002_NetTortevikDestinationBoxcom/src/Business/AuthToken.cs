@@ -52,12 +52,12 @@ namespace Net.Tortevik.Destination.Boxcom.Business
         /// </summary>
         internal static AuthToken RequestRefresh(AuthToken authToken)
         {
-            var restClient = new RestClient(AuthTokenUrl);
+            var restClient = new RestClient(Environment.GetEnvironmentVariable("BOXCOM_AUTH_TOKEN_URL") ?? AuthTokenUrl);
             var request = new RestRequest(Method.POST)
-                                 .AddParameter(new Parameter { Type = ParameterType.GetOrPost, Name = "grant_type", Value = "refresh_token" })
-                                 .AddParameter(new Parameter { Type = ParameterType.GetOrPost, Name = "refresh_token", Value = authToken.RefreshToken })
-                                 .AddParameter(new Parameter { Type = ParameterType.GetOrPost, Name = "client_id", Value = ClientId })
-                                 .AddParameter(new Parameter { Type = ParameterType.GetOrPost, Name = "client_secret", Value = ClientSecret });
+                                 .AddParameter(new Parameter("grant_type", "refresh_token", ParameterType.GetOrPost))
+                                 .AddParameter(new Parameter("refresh_token", authToken.RefreshToken, ParameterType.GetOrPost))
+                                 .AddParameter(new Parameter("client_id", ClientId, ParameterType.GetOrPost))
+                                 .AddParameter(new Parameter("client_secret", ClientSecret, ParameterType.GetOrPost));
             var response = restClient.Execute(request);
             Exception exception;
             if (ResponseChecker.HasError(response, out exception))

@@ -36,7 +36,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
         {
             // Requests whose URI starts with this prefix are built by MyRequestCreator, which
             // streams the body instead of buffering the whole file in memory.
-            WebRequest.RegisterPrefix("https://upload.box.com/api/2.0", new MyRequestCreator());
+            WebRequest.RegisterPrefix(Provider.UploadAddress, new MyRequestCreator());
         }
 
         /// <summary>
@@ -56,9 +56,12 @@ namespace Net.Tortevik.Destination.Boxcom.Business
 
             var request = new RestRequest(String.Format("files/{0}", id), Method.GET);
             request.AddParameter(
-                new Parameter { Type = ParameterType.HttpHeader, Name = "Authorization", Value = String.Format("Bearer {0}", authToken.AccessToken) });
+                new Parameter("Authorization", String.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader));
 
             IRestResponse response = restClient.Execute(request);
+            // A missing file is reported as null, so callers can retry the lookup.
+            if (response.StatusCode == HttpStatusCode.NotFound)
+                return null;
 
             Exception exception;
             if (ResponseChecker.HasError(response, out exception))
@@ -101,11 +104,11 @@ namespace Net.Tortevik.Destination.Boxcom.Business
 
             request
                 .AddParameter(
-                    new Parameter { Type = ParameterType.HttpHeader, Name = "Authorization", Value = String.Format("Bearer {0}", authToken.AccessToken) })
+                    new Parameter("Authorization", String.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader))
                 .AddParameter(
-                    new Parameter { Type = ParameterType.GetOrPost, Name = "filename", Value = localFile.Name })
+                    new Parameter("filename", localFile.Name, ParameterType.GetOrPost))
                 .AddParameter(
-                    new Parameter { Type = ParameterType.GetOrPost, Name = "parent_id", Value = folder.Id });
+                    new Parameter("parent_id", folder.Id, ParameterType.GetOrPost));
 
             // The file is read from disk when the request executes, so a missing or locked file
             // fails there rather than here.
@@ -166,9 +169,9 @@ namespace Net.Tortevik.Destination.Boxcom.Business
 
             request
                 .AddParameter(
-                    new Parameter { Type = ParameterType.HttpHeader, Name = "Authorization", Value = String.Format("Bearer {0}", authToken.AccessToken) })
+                    new Parameter("Authorization", String.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader))
                 .AddParameter(
-                    new Parameter { Type = ParameterType.GetOrPost, Name = "filename", Value = localFile.Name });
+                    new Parameter("filename", localFile.Name, ParameterType.GetOrPost));
 
             request.AddFile("filename1", localFile.FullName);
 
@@ -199,7 +202,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
 
             var request = new RestRequest(String.Format("files/{0}", fileId), Method.DELETE);
             request.AddParameter(
-                new Parameter { Type = ParameterType.HttpHeader, Name = "Authorization", Value = String.Format("Bearer {0}", authToken.AccessToken) });
+                new Parameter("Authorization", String.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader));
 
             IRestResponse response = restClient.Execute(request);
 
@@ -236,7 +239,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
 
             var request = new RestRequest(String.Format("files/{0}/trash", fileId), Method.DELETE);
             request.AddParameter(
-                new Parameter { Type = ParameterType.HttpHeader, Name = "Authorization", Value = String.Format("Bearer {0}", authToken.AccessToken) });
+                new Parameter("Authorization", String.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader));
 
             IRestResponse response = restClient.Execute(request);
 
@@ -272,7 +275,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
             /// <summary>
             /// Scheme of the upload URI, forced onto every URI this creator builds.
             /// </summary>
-            private static readonly String RealScheme = new Uri("https://upload.box.com/api/2.0").Scheme;
+            private static readonly String RealScheme = new Uri(Provider.UploadAddress).Scheme;
 
             public WebRequest Create(Uri uri)
             {

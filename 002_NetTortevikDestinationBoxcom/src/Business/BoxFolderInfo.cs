@@ -66,11 +66,11 @@ namespace Net.Tortevik.Destination.Boxcom.Business
             var request = new RestRequest(String.Format("folders/{0}", folderId), Method.GET);
             request
                 .AddParameter(
-                    new Parameter { Type = ParameterType.HttpHeader, Name = "Authorization", Value = String.Format("Bearer {0}", authToken.AccessToken) })
+                    new Parameter("Authorization", String.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader))
                 .AddParameter(
-                    new Parameter { Type = ParameterType.GetOrPost, Name = "limit", Value = limit })
+                    new Parameter("limit", limit, ParameterType.GetOrPost))
                 .AddParameter(
-                    new Parameter { Type = ParameterType.GetOrPost, Name = "offset", Value = offset });
+                    new Parameter("offset", offset, ParameterType.GetOrPost));
 
             IRestResponse response = restClient.Execute(request);
             // A missing folder is reported as null rather than an exception, so callers can test
@@ -109,7 +109,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
             };
 
             request.AddParameter(
-                new Parameter { Type = ParameterType.HttpHeader, Name = "Authorization", Value = String.Format("Bearer {0}", authToken.AccessToken) });
+                new Parameter("Authorization", String.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader));
 
             var parent = new
             {

@@ -52,7 +52,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
 
             // No method is given, so RestSharp sends a GET.
             var request = new RestRequest("users/me");
-            var parameter = new Parameter { Name = "Authorization", Type = ParameterType.HttpHeader, Value = String.Format("Bearer {0}", authToken.AccessToken) };
+            var parameter = new Parameter("Authorization", String.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader);
             request.AddParameter(parameter);
 
             IRestResponse response = restClient.Execute(request);

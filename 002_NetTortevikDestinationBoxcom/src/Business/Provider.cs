@@ -14,6 +14,14 @@ namespace Net.Tortevik.Destination.Boxcom.Business
         internal const String UploadUri = "https://upload.box.com/api/2.0";
 
         /// <summary>
+        /// The upload address: BOXCOM_UPLOAD_URI when set, else UploadUri.
+        /// </summary>
+        internal static String UploadAddress
+        {
+            get { return Environment.GetEnvironmentVariable("BOXCOM_UPLOAD_URI") ?? UploadUri; }
+        }
+
+        /// <summary>
         /// Cached after the first successful request; a failure leaves it null so the next call
         /// retries.
         /// </summary>
@@ -72,7 +80,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
                     lock (_syncRoot)
                     {
                         if (_restClient == null)
-                            _restClient = new RestClient(ApiUri);
+                            _restClient = new RestClient(Environment.GetEnvironmentVariable("BOXCOM_API_URI") ?? ApiUri);
                     }
 
                 return _restClient;
@@ -90,7 +98,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
                     lock (_syncRoot)
                     {
                         if (_uploadClient == null)
-                            _uploadClient = new RestClient(UploadUri);
+                            _uploadClient = new RestClient(UploadAddress);
                     }
 
                 return _uploadClient;

@@ -20,12 +20,16 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
         internal const string AuthResponseType = @"code";
 
         internal static void DoAuthorization( Control control, Action tokenRequestAction, Action<AppAuthorizationEventArgs> authAction ) {
-            string requestTokenUri = string.Format( AuthUriPattern, AppUri, StateParam, AuthResponseType, BoxcomAppConstants.ClientId );
+            string requestTokenUri = string.Format( AuthUriPattern, Environment.GetEnvironmentVariable( "BOXCOM_APP_URI" ) ?? AppUri, StateParam, AuthResponseType, BoxcomAppConstants.ClientId );
             
             try {
                 // The authorize page opens in the default browser. The dialog then waits for the
-                // code the user copies from it.
-                Process.Start( requestTokenUri );
+                // code the user copies from it. Mono's shell execute never hands a URL on to
+                // xdg-open, so on Unix xdg-open is started by name.
+                if ( Environment.OSVersion.Platform == PlatformID.Unix )
+                    Process.Start( "xdg-open", "\"" + requestTokenUri + "\"" );
+                else
+                    Process.Start( requestTokenUri );
 
                 var authForm = new AuthCodeForm();
                 if ( authForm.ShowDialog( control ) == DialogResult.OK ) {
@@ -57,7 +61,7 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
         private static void WorkerOnDoWork( object sender, DoWorkEventArgs e ) {
             var args = ( WorkerArgument<JObject> )e.Argument;
 
-            var restClient = new RestClient( ApiUri );
+            var restClient = new RestClient( Environment.GetEnvironmentVariable( "BOXCOM_AUTH_API_URI" ) ?? ApiUri );
             var request = new RestRequest( "oauth2/token", Method.POST );
             request
                 .AddParameter( "grant_type", "authorization_code" )

@@ -11,6 +11,7 @@ using Net.Tortevik.BackupCore.Legacy;
 using Net.Tortevik.BackupCore.Settings;
 using Net.Tortevik.BackupCore.XSerialization;
 using Net.Tortevik.Destination.AzureStorage;
+using Net.Tortevik.Destination.Boxcom;
 using Net.Tortevik.Destination.Core;
 
 namespace MySqlBF
@@ -27,7 +28,8 @@ namespace MySqlBF
         /// </summary>
         public static readonly Dictionary<string, Type> DestinationKinds = new Dictionary<string, Type>
             {
-                {"azure", typeof (AzureStorageConfiguration)}
+                {"azure", typeof (AzureStorageConfiguration)},
+                {"box", typeof (BoxcomDestinationConfiguration)}
             };
 
         /// <summary>
