@@ -4,6 +4,8 @@ using Net.Tortevik.Destination.Boxcom.Resources;
 using Net.Tortevik.Destination.Core;
 using Net.Tortevik.Destination.Utils;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Back.Tests")]
+
 namespace Net.Tortevik.Destination.Boxcom {
     public class BoxcomDestination : BackupDestinationBase {
         private string _text;

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
+using Net.Tortevik.Destination.Boxcom.Resources;
 using Net.Tortevik.Destination.Utils;
 
 namespace Net.Tortevik.Destination.Boxcom.Controls {
@@ -56,7 +57,7 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
                                                  ? ExceptionTool.GetFullMessage( args.Error )
                                                  : ( string )args.Result;
                                          };
-            userNameLabel.Text = Resources.LocalStrings.ConnectionProgressMessage;
+            userNameLabel.Text = LocalStrings.ConnectionProgressMessage;
             worker.RunWorkerAsync();
         }
 

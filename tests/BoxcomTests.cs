@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using MySqlBF;
+using Net.Tortevik.Destination.Boxcom;
+using Net.Tortevik.Destination.Core;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Back.Tests
+{
+    /// <summary>
+    /// The Box destination against its stand-in (stubs/StandIns/Box.cs): each test signs in with a code from the
+    /// stand-in's authorize page and backs up into a folder of its own.
+    /// </summary>
+    public class BoxcomTests
+    {
+        private readonly string _path = "box-tests/" + Guid.NewGuid().ToString("N");
+        private readonly string _jobFile = Tools.TempFile("box.xml");
+        private readonly BoxcomDestinationConfiguration _configuration = new BoxcomDestinationConfiguration();
+
+        public BoxcomTests()
+        {
+            _configuration.Path = _path;
+            _configuration.SaveAuthToken(JObject.Parse(RequestToken("authorization_code", "code", SignInCode())));
+            var job = new Job();
+            job.Destinations.Add(_configuration);
+            Program.SaveJob(_jobFile, job);
+        }
+
+        /// <summary>
+        /// What the user pastes into AuthCodeForm: the code the stand-in's authorize page shows.
+        /// </summary>
+        private static string SignInCode()
+        {
+            string page = Tools.Get("/box/app/api/oauth2/authorize?state=box&response_type=code&client_id=YOUR_CLIENT_ID");
+            return Regex.Match(page, "<code>(.*?)</code>").Groups[1].Value;
+        }
+
+        private static string RequestToken(string grantType, string name, string value)
+        {
+            using (var client = new WebClient())
+            {
+                var form = new NameValueCollection
+                    {
+                        {"grant_type", grantType}, {name, value}, {"client_id", "YOUR_CLIENT_ID"}, {"client_secret", "YOUR_CLIENT_SECRET"}
+                    };
+                return Encoding.UTF8.GetString(client.UploadValues(Tools.Setting("BOXCOM_AUTH_TOKEN_URL"), form));
+            }
+        }
+
+        private static string LocalFile(string name, string content)
+        {
+            string path = Tools.TempFile(name);
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        private string[] ListedNames(string path)
+        {
+            return Tools.Run("list", _jobFile, "1", path, "*").Split(new[] {'\n'}, StringSplitOptions.RemoveEmptyEntries)
+                .Select(x => x.Split('\t')[0]).ToArray();
+        }
+
+        private static JToken StoredItem(string name)
+        {
+            return JArray.Parse(Tools.Get("/box/items")).SingleOrDefault(x => (string)x["name"] == name);
+        }
+
+        [Fact]
+        public void SignedInTextShowsUserAndPath()
+        {
+            Assert.Equal("1. Box: Stand-in User: " + _path, Tools.Run("text", _jobFile).Trim());
+        }
+
+        [Fact]
+        public void BackupIntoNestedPathCreatesTheFolders()
+        {
+            Tools.Run("backup", _jobFile, "1", LocalFile("db.sql", "one"), "nested/deeper/db.sql");
+
+            Assert.Equal(new[] {"db.sql"}, ListedNames("nested/deeper"));
+            Assert.Contains("deeper\tFolder", Tools.Run("list", _jobFile, "1", "nested"));
+        }
+
+        [Fact]
+        public void BackingUpTheSameNameAgainStoresANewVersion()
+        {
+            string name = "v" + Guid.NewGuid().ToString("N") + ".sql";
+            Tools.Run("backup", _jobFile, "1", LocalFile(name, "one"));
+            string localFile = LocalFile(name, "three");
+            Tools.Run("backup", _jobFile, "1", localFile);
+
+            Assert.Equal(new[] {name}, ListedNames(""));
+            Assert.Equal(2, (int)StoredItem(name)["versions"]);
+            Assert.Contains("Verified", Tools.Run("verify", _jobFile, "1", localFile));
+        }
+
+        [Fact]
+        public void VerifyReportsADifferentSizeAndAMissingFile()
+        {
+            string localFile = LocalFile("db.sql", "12345");
+            Tools.Run("backup", _jobFile, "1", localFile);
+            File.WriteAllText(localFile, "1234567");
+
+            Assert.Contains("The size of the remote file db.sql differs from that of the local file db.sql.",
+                            Tools.Run("verify", _jobFile, "1", localFile));
+            Assert.Contains("The file nested/db.sql was not found.", Tools.Run("verify", _jobFile, "1", localFile, "nested/db.sql"));
+        }
+
+        [Fact]
+        public void DeleteRemovesTheFileFromTheFolderAndTheTrash()
+        {
+            string name = "d" + Guid.NewGuid().ToString("N") + ".sql";
+            Tools.Run("backup", _jobFile, "1", LocalFile(name, "a"));
+            Tools.Run("backup", _jobFile, "1", LocalFile("b.sql", "b"));
+
+            Tools.Run("delete", _jobFile, "1", name);
+
+            Assert.Equal(new[] {"b.sql"}, ListedNames(""));
+            Assert.Null(StoredItem(name));
+        }
+
+        [Fact]
+        public void DestinationTestPasses()
+        {
+            Assert.Contains("Box destination test: The Box destination works.", Tools.Run("test", _jobFile, "1"));
+            Assert.Empty(ListedNames(""));
+        }
+
+        [Fact]
+        public void AnExpiringTokenIsRefreshedAndStored()
+        {
+            IConfigurationInfo<IDestinationConfiguration> info = _configuration.ConfigurationInfo;
+            string accessToken = info.LoadExternalCommonData("Info.AccessToken", null);
+            string refreshToken = info.LoadExternalCommonData("Info.RefreshToken", null);
+            info.SaveExternalCommonData("Info.AccessTokenExpirationUtc", DateTime.UtcNow.AddMinutes(10).ToString("s"));
+
+            Assert.Empty(ListedNames(""));
+
+            Assert.NotEqual(accessToken, info.LoadExternalCommonData("Info.AccessToken", null));
+            Assert.True(DateTime.Parse(info.LoadExternalCommonData("Info.AccessTokenExpirationUtc", null)) > DateTime.UtcNow.AddMinutes(50));
+            var refused = Assert.Throws<WebException>(() => RequestToken("refresh_token", "refresh_token", refreshToken));
+            Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)refused.Response).StatusCode);
+        }
+
+        [Fact]
+        public void AnErrorReplyGivesTheServiceMessage()
+        {
+            Tools.Run("backup", _jobFile, "1", LocalFile("clash", "a file, not a folder"));
+
+            var exception = Assert.Throws<DestinationException>(() => Tools.Run("backup", _jobFile, "1", LocalFile("db.sql", "x"), "clash/db.sql"));
+            Assert.StartsWith("Box replied with error 409 (item_name_in_use): Item with the same name already exists See http",
+                              exception.InnerException.Message);
+        }
+
+        [Fact]
+        public void WithoutATokenTheConsistencyCheckReportsAuth()
+        {
+            var job = new Job();
+            job.Destinations.Add(new BoxcomDestinationConfiguration {Path = _path});
+            Program.SaveJob(_jobFile, job);
+
+            Assert.Contains("AlertOnly auth: The Box account is not authorized", Tools.Run("text", _jobFile));
+        }
+    }
+}
