@@ -5,6 +5,7 @@ using Com.Tortevik.Destination.GoogleDrive.Resources;
 using Net.Tortevik.Destination.Core;
 using Net.Tortevik.Destination.License;
 using Net.Tortevik.Destination.Utils;
+using LicenseProvider = Net.Tortevik.Destination.License.LicenseProvider;
 
 namespace Com.Tortevik.Destination.GoogleDrive
 {

@@ -10,6 +10,8 @@ using Google.Apis.Util;
 using DotNetOpenAuth.OAuth2;
 using Net.Tortevik.Destination.Core;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Back.Tests")]
+
 namespace Com.Tortevik.Destination.GoogleDrive
 {
     /// <summary>

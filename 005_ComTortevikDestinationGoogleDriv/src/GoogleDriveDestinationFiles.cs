@@ -11,6 +11,7 @@ using System.IO;
 using System.Net;
 using Com.Tortevik.Destination.GoogleDrive.Resources;
 using Net.Tortevik.Destination.Core;
+using File = Google.Apis.Drive.v2.Data.File;
 
 namespace Com.Tortevik.Destination.GoogleDrive
 {
@@ -46,15 +47,15 @@ namespace Com.Tortevik.Destination.GoogleDrive
             : base(destination)
         {
             var connection = destination.Connection as GoogleDriveDestinationConnection;
-            connection.OnConnecting += OnConnecting;
-            connection.OnDisconnecting += OnDisconnecting;
+            connection.OnConnected += OnConnected;
+            connection.OnDisconnected += OnDisconnected;
             connection.OnInitializeAuthorization += OnInitializeAuthorization;
 
             // When the connection is already active, the connect handler is run at once, so
-            // BackupFolder is set even though the Connecting event was raised before this object
+            // BackupFolder is set even though the Connected event was raised before this object
             // subscribed.
             if (connection.IsActive)
-                OnConnecting(connection, EventArgs.Empty);
+                OnConnected(connection, EventArgs.Empty);
         }
 
         #endregion
@@ -183,7 +184,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 // The size hint is shown only when the access token has expired, an issue time is
                 // known, and the server reported invalid credentials, that is, when a long upload
                 // most likely outlived its token.
-                if (state.AccessTokenExpirationUtc?.ToLocalTime() < now && 
+                if (state?.AccessTokenExpirationUtc?.ToLocalTime() < now && 
                     state.AccessTokenIssueDateUtc.HasValue &&
                     exc.Message.Contains("Invalid Credentials"))
                 {
@@ -788,7 +789,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
         #region Обработчики событий
 
-        private void OnConnecting(object sender, EventArgs e)
+        private void OnConnected(object sender, EventArgs e)
         {
             var config = GetConfiguration();
             if (config.TraceLog) Destination.Logger.LogDebug($"{Destination.Name} \tPrepare files provider");
@@ -840,7 +841,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             }
         }
 
-        private void OnDisconnecting(object sender, EventArgs e)
+        private void OnDisconnected(object sender, EventArgs e)
         {
             // The path cache is kept across a disconnect; only a change of authorization clears
             // it.

@@ -10,6 +10,7 @@ using Net.Tortevik.BackupCore.Business;
 using Net.Tortevik.BackupCore.Legacy;
 using Net.Tortevik.BackupCore.Settings;
 using Net.Tortevik.BackupCore.XSerialization;
+using Com.Tortevik.Destination.GoogleDrive;
 using Net.Tortevik.Destination.AzureStorage;
 using Net.Tortevik.Destination.Core;
 
@@ -27,7 +28,8 @@ namespace MySqlBF
         /// </summary>
         public static readonly Dictionary<string, Type> DestinationKinds = new Dictionary<string, Type>
             {
-                {"azure", typeof (AzureStorageConfiguration)}
+                {"azure", typeof (AzureStorageConfiguration)},
+                {"googledrive", typeof (GoogleDriveDestinationConfiguration)}
             };
 
         /// <summary>
@@ -241,9 +243,18 @@ namespace MySqlBF
             return serializer;
         }
 
+        /// <summary>
+        /// The destination once the work it starts in the background as it is created (a text lookup that may
+        /// save refreshed tokens) has ended, so the job does not race it and the program does not end during it.
+        /// </summary>
         private static IBackupDestination GetDestination(string[] args)
         {
-            return LoadJob(args[1]).Destinations[int.Parse(args[2]) - 1].CreateDestination();
+            IBackupDestination destination = LoadJob(args[1]).Destinations[int.Parse(args[2]) - 1].CreateDestination();
+            while (destination.IsBusy)
+            {
+                Thread.Sleep(100);
+            }
+            return destination;
         }
 
         /// <summary>
