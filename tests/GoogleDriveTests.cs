@@ -1,0 +1,160 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Com.Tortevik.Destination.GoogleDrive;
+using MySqlBF;
+using Net.Tortevik.Destination.Core;
+using Xunit;
+
+namespace Back.Tests
+{
+    public class GoogleDriveTests
+    {
+        private readonly string _jobFile = Tools.TempFile("googledrive.xml");
+        private readonly GoogleDriveDestinationConfiguration _configuration = new GoogleDriveDestinationConfiguration
+            {
+                Path = "Backups-" + Guid.NewGuid().ToString("N"),
+                ChunkSizeMultiplier = 1,
+                JobDescription = Program.JobDescription
+            };
+
+        /// <summary>
+        /// Signs the configuration in as its control does (the code the stand-in's sign-in page shows is pasted)
+        /// and saves the job.
+        /// </summary>
+        private void SignIn()
+        {
+            IBackupDestination destination = _configuration.CreateDestination();
+            var connection = (GoogleDriveDestinationConnection)destination.Connection;
+            connection.OnInitializeAuthorization += (sender, e) =>
+                {
+                    string page = new WebClient().DownloadString(e.AuthUri);
+                    e.Result = e.Client.ProcessUserAuthorization(Regex.Match(page, "code=([^<]+)").Groups[1].Value, e.State);
+                };
+            connection.CreateAuthorization();
+            while (destination.IsBusy)
+            {
+                Thread.Sleep(100);
+            }
+            var job = new Job();
+            job.Destinations.Add(_configuration);
+            Program.SaveJob(_jobFile, job);
+        }
+
+        private static string LocalFile(string name, int length)
+        {
+            string path = Tools.TempFile(name);
+            File.WriteAllBytes(path, new byte[length]);
+            return path;
+        }
+
+        private string[] ListedNames(string path)
+        {
+            return Tools.Run("list", _jobFile, "1", path).Split(new[] {'\n'}, StringSplitOptions.RemoveEmptyEntries)
+                .Select(x => x.Split('\t')[0]).ToArray();
+        }
+
+        [Fact]
+        public void SignInWithACodeShowsTheUser()
+        {
+            SignIn();
+            Assert.Contains("1. Google Drive: Stand-in User: " + _configuration.Path, Tools.Run("text", _jobFile));
+        }
+
+        [Fact]
+        public void BackupInChunksIntoANestedPathIsListed()
+        {
+            SignIn();
+            Assert.Contains("Uploaded Google Drive:nested/deep/db.sql",
+                            Tools.Run("backup", _jobFile, "1", LocalFile("db.sql", 600 * 1024), "nested/deep/db.sql"));
+
+            Assert.Equal(new[] {"db.sql"}, ListedNames("nested/deep"));
+            Assert.Empty(ListedNames(""));
+            Assert.NotEqual("", _configuration.ConfigurationInfo.LoadExternalCommonData("Files.BackupId", ""));
+        }
+
+        [Fact]
+        public void VerifyReportsADifferentSize()
+        {
+            SignIn();
+            string localFile = LocalFile("db.sql", 5);
+            Tools.Run("backup", _jobFile, "1", localFile);
+            Assert.Contains("Verified", Tools.Run("verify", _jobFile, "1", localFile));
+
+            File.WriteAllBytes(localFile, new byte[7]);
+            Assert.Contains("is not the same as it was uploaded", Tools.Run("verify", _jobFile, "1", localFile));
+        }
+
+        [Fact]
+        public void DeleteRemovesOneFile()
+        {
+            SignIn();
+            Tools.Run("backup", _jobFile, "1", LocalFile("a.sql", 1));
+            Tools.Run("backup", _jobFile, "1", LocalFile("b.sql", 1));
+
+            Tools.Run("delete", _jobFile, "1", "a.sql");
+
+            Assert.Equal(new[] {"b.sql"}, ListedNames(""));
+        }
+
+        [Fact]
+        public void DestinationTestPasses()
+        {
+            SignIn();
+            Assert.Contains("„Google Drive“ destination has been successfully validated!", Tools.Run("test", _jobFile, "1"));
+            Assert.Empty(ListedNames(""));
+        }
+
+        [Fact]
+        public void AFileLargerThanTheFreeSpaceIsNotUploaded()
+        {
+            SignIn();
+            string localFile = Tools.TempFile("huge.sql");
+            using (var stream = File.Create(localFile))
+            {
+                stream.SetLength(15L * 1024 * 1024 * 1024);
+            }
+
+            var exception = Assert.Throws<DestinationException>(() => Tools.Run("backup", _jobFile, "1", localFile));
+            Assert.Contains("Failed to upload file \"huge.sql\". File length: 16106127360. Free space on Drive:", exception.InnerException.Message);
+            Assert.Empty(ListedNames(""));
+        }
+
+        [Fact]
+        public void AKeptFolderIdTheServerDoesNotKnowMakesTheFolderAgain()
+        {
+            SignIn();
+            _configuration.ConfigurationInfo.SaveExternalCommonData("Files.BackupPath", _configuration.Path);
+            _configuration.ConfigurationInfo.SaveExternalCommonData("Files.BackupId", "missing");
+
+            Tools.Run("backup", _jobFile, "1", LocalFile("db.sql", 1));
+
+            Assert.NotEqual("missing", _configuration.ConfigurationInfo.LoadExternalCommonData("Files.BackupId", ""));
+            Assert.Equal(new[] {"db.sql"}, ListedNames(""));
+        }
+
+        [Fact]
+        public void WithoutATokenTheConsistencyReportsAuth()
+        {
+            var job = new Job();
+            job.Destinations.Add(_configuration);
+            Program.SaveJob(_jobFile, job);
+
+            Assert.Contains("Error auth: Consistency verification unauthorized.", Tools.Run("text", _jobFile));
+        }
+
+        [Fact]
+        public void CheckExecutionRefusesJobsBelowLevelOne()
+        {
+            string message;
+            Assert.True(_configuration.CreateDestination().CheckExecution(out message));
+
+            _configuration.JobDescription = new JobDescription {ExecutionMode = ApplicationExecutionMode.Job, LicenseLevel = 0};
+            Assert.False(_configuration.CreateDestination().CheckExecution(out message));
+            Assert.StartsWith("The Free version is limited to", message);
+        }
+    }
+}
