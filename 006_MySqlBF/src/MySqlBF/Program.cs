@@ -10,6 +10,7 @@ using Net.Tortevik.BackupCore.Business;
 using Net.Tortevik.BackupCore.Legacy;
 using Net.Tortevik.BackupCore.Settings;
 using Net.Tortevik.BackupCore.XSerialization;
+using Com.Tortevik.Destination.GoogleDrive;
 using Net.Tortevik.Destination.AzureStorage;
 using Net.Tortevik.Destination.Boxcom;
 using Net.Tortevik.Destination.Core;
@@ -29,7 +30,8 @@ namespace MySqlBF
         public static readonly Dictionary<string, Type> DestinationKinds = new Dictionary<string, Type>
             {
                 {"azure", typeof (AzureStorageConfiguration)},
-                {"box", typeof (BoxcomDestinationConfiguration)}
+                {"box", typeof (BoxcomDestinationConfiguration)},
+                {"googledrive", typeof (GoogleDriveDestinationConfiguration)}
             };
 
         /// <summary>
@@ -243,9 +245,18 @@ namespace MySqlBF
             return serializer;
         }
 
+        /// <summary>
+        /// The destination once the work it starts in the background as it is created (a text lookup that may
+        /// save refreshed tokens) has ended, so the job does not race it and the program does not end during it.
+        /// </summary>
         private static IBackupDestination GetDestination(string[] args)
         {
-            return LoadJob(args[1]).Destinations[int.Parse(args[2]) - 1].CreateDestination();
+            IBackupDestination destination = LoadJob(args[1]).Destinations[int.Parse(args[2]) - 1].CreateDestination();
+            while (destination.IsBusy)
+            {
+                Thread.Sleep(100);
+            }
+            return destination;
         }
 
         /// <summary>
