@@ -14,7 +14,7 @@ namespace Net.Tortevik.Destination.SkyDrive
         /// </summary>
         internal const string ClientId = "YOUR_CLIENT_ID";
         
-        internal const string ClientSecred= "YOUR_CLIENT_SECRET";
+        internal const string ClientSecret= "YOUR_CLIENT_SECRET";
 
         /// <summary>
         /// Scopes are joined with "%20", so the value is used as an already URL-encoded query

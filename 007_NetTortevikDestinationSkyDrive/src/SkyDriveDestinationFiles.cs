@@ -215,7 +215,7 @@ namespace Net.Tortevik.Destination.SkyDrive {
     /// Returns true only when the remote size is known and equals the local length in bytes; an
     /// unknown size counts as a failure.
     /// </summary>
-    private static bool DoVerifyFile(FileInfo localFile, SkyDriveFileSystemItem remoteFile, out string message) {
+    internal static bool DoVerifyFile(FileInfo localFile, SkyDriveFileSystemItem remoteFile, out string message) {
 
       bool result;
       var logger = Logger;
@@ -226,7 +226,7 @@ namespace Net.Tortevik.Destination.SkyDrive {
         // A nullable compare: reached only with a value, so this is a plain byte comparison.
         if (remoteFile.Size != localFile.Length) {
 
-          message = string.Format(LocalStrings.ErrorMessageFileSize0NotEquals1, remoteFile, localFile.Name);
+          message = string.Format(LocalStrings.ErrorMessageFileSize0NotEquals1, remoteFile.Size, localFile.Name);
           logger.Warn("{0}. The remote file size is not equals the the local one. Returning an error... Message: \"{1}\"", nameof(DoVerifyFile), message);
           result = false;
 
@@ -298,7 +298,7 @@ namespace Net.Tortevik.Destination.SkyDrive {
       }
     }
 
-    private static IRemoteFileInfo ToRemoteFileInfo(SkyDriveFileSystemItem item) {
+    internal static IRemoteFileInfo ToRemoteFileInfo(SkyDriveFileSystemItem item) {
       return new DefaultRemoteFileInfo {
         Name = item.Name,
         Path = item.Id,

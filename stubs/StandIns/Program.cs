@@ -5,4 +5,5 @@ builder.Services.AddHostedService<SmtpSink>();
 var app = builder.Build();
 MailService.Map(app);
 SmtpSink.Map(app);
+OneDriveLive.Map(app);
 app.Run(Environment.GetEnvironmentVariable("STANDINS_URL") ?? "http://127.0.0.1:5080");

@@ -12,6 +12,7 @@ using Net.Tortevik.BackupCore.Settings;
 using Net.Tortevik.BackupCore.XSerialization;
 using Net.Tortevik.Destination.AzureStorage;
 using Net.Tortevik.Destination.Core;
+using Net.Tortevik.Destination.SkyDrive;
 
 namespace MySqlBF
 {
@@ -27,7 +28,8 @@ namespace MySqlBF
         /// </summary>
         public static readonly Dictionary<string, Type> DestinationKinds = new Dictionary<string, Type>
             {
-                {"azure", typeof (AzureStorageConfiguration)}
+                {"azure", typeof (AzureStorageConfiguration)},
+                {"onedrive", typeof (SkyDriveDestinationConfiguration)}
             };
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -40,7 +41,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Graph {
 
       // OpenConnection also runs directly from the base class, outside this lock.
       _graphServiceClient = new GraphServiceClient(
-        "https://graph.microsoft.com/v1.0",
+        Environment.GetEnvironmentVariable("SKYDRIVE_GRAPH_API_URI") ?? "https://graph.microsoft.com/v1.0",
         new DelegateAuthenticationProvider(
           async requestMessage => {
             // The token is read again on every request, so a refreshed token is used without

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using Net.Tortevik.Destination.Core;
-using Net.Tortevik.Destination.License;
+using LicenseProvider = Net.Tortevik.Destination.License.LicenseProvider;
 using Net.Tortevik.Destination.SkyDrive.Business;
 using Net.Tortevik.Destination.Utils;
 using Resources = Net.Tortevik.Destination.SkyDrive.Resources;

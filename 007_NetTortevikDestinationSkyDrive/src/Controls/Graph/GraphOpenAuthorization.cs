@@ -81,7 +81,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Controls.Graph
 
         private static string GetAuthUrl()
         {
-            string result = "https://login.microsoftonline.com/common/oauth2/v2.0/authorize";
+            string result = (Environment.GetEnvironmentVariable("SKYDRIVE_GRAPH_LOGIN_URI") ?? OAuthUrl) + "/common/oauth2/v2.0/authorize";
             // Values are joined without URL encoding; Scope holds spaces, so the constants must
             // stay URL-safe as written.
             string query = "client_id=" + ClientId +
@@ -97,7 +97,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Controls.Graph
             // get arguments
             var arg = (WorkerArgument<JObject>)e.Argument;
             // set client
-            var client = new RestClient(OAuthUrl)
+            var client = new RestClient(Environment.GetEnvironmentVariable("SKYDRIVE_GRAPH_LOGIN_URI") ?? OAuthUrl)
             {
                 UserAgent = Provider.GetUserAgent(),
             };
