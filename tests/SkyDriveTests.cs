@@ -9,6 +9,7 @@ using MySqlBF;
 using Net.Tortevik.Destination.Core;
 using Net.Tortevik.Destination.SkyDrive;
 using Net.Tortevik.Destination.SkyDrive.Business;
+using Net.Tortevik.Destination.SkyDrive.Graph;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -58,6 +59,7 @@ namespace Back.Tests
 
         [Theory]
         [InlineData(OneDriveApiType.Live, "Live User", typeof (SkyDriveDestination))]
+        [InlineData(OneDriveApiType.Graph, "Graph User", typeof (OneDriveGraphDestination))]
         public void TextShowsTheSignedInUserAndThePath(OneDriveApiType apiType, string user, Type destinationType)
         {
             SignIn(apiType);
@@ -68,6 +70,7 @@ namespace Back.Tests
 
         [Theory]
         [InlineData(OneDriveApiType.Live)]
+        [InlineData(OneDriveApiType.Graph)]
         public void BackedUpFileIsListedVerifiedAndDeleted(OneDriveApiType apiType)
         {
             SignIn(apiType);
@@ -90,6 +93,7 @@ namespace Back.Tests
 
         [Theory]
         [InlineData(OneDriveApiType.Live)]
+        [InlineData(OneDriveApiType.Graph)]
         public void DestinationTestPasses(OneDriveApiType apiType)
         {
             SignIn(apiType);
@@ -100,6 +104,7 @@ namespace Back.Tests
 
         [Theory]
         [InlineData(OneDriveApiType.Live)]
+        [InlineData(OneDriveApiType.Graph)]
         public void ExpiredTokenIsRefreshedAndStored(OneDriveApiType apiType)
         {
             SignIn(apiType);
@@ -129,6 +134,17 @@ namespace Back.Tests
         public void WithoutATokenConsistencyReportsAuth()
         {
             Assert.Contains("Error auth: Authorization required", Tools.Run("text", _jobFile));
+        }
+    
+        [Fact]
+        public void GraphTokenNeverIssuedFailsTheSearch()
+        {
+            SignIn(OneDriveApiType.Graph);
+            _configuration.ConfigurationInfo.SaveExternalCommonData("Info.AccessToken", "forged");
+
+            var error = Assert.Throws<DestinationException>(() => Tools.Run("list", _jobFile, "1"));
+            Assert.Equal((int) DestinationError.DestinationFilesSearchError, error.Code);
+            Assert.Contains("InvalidAuthenticationToken", error.InnerException.Message);
         }
     }
 }

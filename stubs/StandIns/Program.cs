@@ -6,4 +6,5 @@ var app = builder.Build();
 MailService.Map(app);
 SmtpSink.Map(app);
 OneDriveLive.Map(app);
+OneDriveGraph.Map(app);
 app.Run(Environment.GetEnvironmentVariable("STANDINS_URL") ?? "http://127.0.0.1:5080");

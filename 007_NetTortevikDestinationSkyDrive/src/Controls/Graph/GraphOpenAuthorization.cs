@@ -28,7 +28,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Controls.Graph
         internal const string ClientSecret = @"YOUR_CLIENT_SECRET";
 
         internal const string RedirectUri = "https://oauth-redirect.example/oauth/skydrive2";
-        internal const string Scope = "offline_access user.read files.readwrite";
+        internal const string Scope = "offline_access%20user.read%20files.readwrite";
 
         private static NLog.Logger Logger
         {
@@ -41,8 +41,8 @@ namespace Net.Tortevik.Destination.SkyDrive.Controls.Graph
             string url = GetAuthUrl();
             try
             {
-                // redirect to microsoft OAuth page
-                Process.Start(url);
+                // redirect to microsoft OAuth page (Mono's shell execute no longer opens addresses on Unix: xdg-open does)
+                Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new ProcessStartInfo("xdg-open", url) : new ProcessStartInfo(url));
                 // get authorization code
                 AuthCodeForm form = new AuthCodeForm();
                 // Cancelling the dialog ends the flow silently, and authAction is never called.
