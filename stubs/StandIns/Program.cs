@@ -7,4 +7,6 @@ MailService.Map(app);
 SmtpSink.Map(app);
 Box.Map(app);
 GoogleDrive.Map(app);
+OneDriveLive.Map(app);
+OneDriveGraph.Map(app);
 app.Run(Environment.GetEnvironmentVariable("STANDINS_URL") ?? "http://127.0.0.1:5080");

@@ -14,6 +14,7 @@ using Com.Tortevik.Destination.GoogleDrive;
 using Net.Tortevik.Destination.AzureStorage;
 using Net.Tortevik.Destination.Boxcom;
 using Net.Tortevik.Destination.Core;
+using Net.Tortevik.Destination.SkyDrive;
 
 namespace MySqlBF
 {
@@ -31,7 +32,8 @@ namespace MySqlBF
             {
                 {"azure", typeof (AzureStorageConfiguration)},
                 {"box", typeof (BoxcomDestinationConfiguration)},
-                {"googledrive", typeof (GoogleDriveDestinationConfiguration)}
+                {"googledrive", typeof (GoogleDriveDestinationConfiguration)},
+                {"onedrive", typeof (SkyDriveDestinationConfiguration)}
             };
 
         /// <summary>
