@@ -82,8 +82,8 @@ namespace Net.Tortevik.Destination.SkyDrive.Controls.Graph
         private static string GetAuthUrl()
         {
             string result = (Environment.GetEnvironmentVariable("SKYDRIVE_GRAPH_LOGIN_URI") ?? OAuthUrl) + "/common/oauth2/v2.0/authorize";
-            // Values are joined without URL encoding; Scope holds spaces, so the constants must
-            // stay URL-safe as written.
+            // Values are joined without URL encoding, so the constants are written URL-safe (the
+            // spaces between the scopes as %20).
             string query = "client_id=" + ClientId +
                     "&scope=" + Scope +
                     "&response_type=code" +
