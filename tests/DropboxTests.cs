@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using MySqlBF;
 using Net.Tortevik.Destination.Core;
 using Net.Tortevik.Destination.Dropbox;
@@ -132,6 +133,10 @@ namespace Back.Tests
             Assert.Equal(5, localFile.Length);
             File.WriteAllText(localFile.FullName, "1234567");
             IBackupDestination destination = Program.LoadJob(_jobFile).Destinations.Single().CreateDestination();
+            while (destination.IsBusy)
+            {
+                Thread.Sleep(100);
+            }
             destination.Connection.IsActive = true;
 
             var error = Assert.Throws<DestinationException>(() => destination.Files.UploadFile(localFile, "growing.sql"));

@@ -72,9 +72,8 @@ namespace Net.Tortevik.Destination.Dropbox
                             var configuration = Configuration;
                             if (!string.IsNullOrEmpty(configuration.AccessToken) && !string.IsNullOrEmpty(configuration.AccessSecret))
                             {
-                                // Builds a throwaway destination only to reach an API client for
-                                // these credentials.
-                                var dropbox = (configuration.CreateDestination().Connection as DropboxDestinationConnection).GetApi();
+                                // An API client for these credentials.
+                                var dropbox = DropboxDestinationConnection.GetApi(configuration.AccessToken, configuration.AccessSecret);
                                 _userProfile = dropbox.GetUserProfile();
 
                                 IsProfileUpdated = true;

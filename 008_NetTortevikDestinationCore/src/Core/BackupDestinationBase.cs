@@ -2,8 +2,7 @@
 namespace Net.Tortevik.Destination.Core
 {
 	/// <summary>
-	/// A destination whose connection, consistency, files and test are created on first use, once even when
-	/// a background thread (a destination's text) asks for them at the same time.
+	/// A destination whose connection, consistency, files and test are created on first use.
 	/// </summary>
 	public abstract class BackupDestinationBase : NotifyPropertyChangedBase, IBackupDestination
 	{
@@ -16,7 +15,6 @@ namespace Net.Tortevik.Destination.Core
 		private IDestinationTest _test;
 		private IDestinationLogger _logger;
 		private bool _isBusy;
-		private readonly object _syncRoot = new object();
 
 		#endregion
 
@@ -43,22 +41,22 @@ namespace Net.Tortevik.Destination.Core
 
 		public IDestinationConnection Connection
 		{
-			get { lock (_syncRoot) return _connection ?? (_connection = CreateConnection()); }
+			get { return _connection ?? (_connection = CreateConnection()); }
 		}
 
 		public IDestinationConsistency Consistency
 		{
-			get { lock (_syncRoot) return _consistency ?? (_consistency = CreateConsistency()); }
+			get { return _consistency ?? (_consistency = CreateConsistency()); }
 		}
 
 		public IDestinationFiles Files
 		{
-			get { lock (_syncRoot) return _files ?? (_files = CreateDestinationFiles()); }
+			get { return _files ?? (_files = CreateDestinationFiles()); }
 		}
 
 		public IDestinationTest Test
 		{
-			get { lock (_syncRoot) return _test ?? (_test = CreateTest()); }
+			get { return _test ?? (_test = CreateTest()); }
 		}
 
 		public IDestinationLogger Logger
