@@ -6,6 +6,7 @@ var app = builder.Build();
 MailService.Map(app);
 SmtpSink.Map(app);
 Box.Map(app);
+Dropbox.Map(app);
 GoogleDrive.Map(app);
 OneDriveLive.Map(app);
 OneDriveGraph.Map(app);

@@ -14,6 +14,7 @@ using Com.Tortevik.Destination.GoogleDrive;
 using Net.Tortevik.Destination.AzureStorage;
 using Net.Tortevik.Destination.Boxcom;
 using Net.Tortevik.Destination.Core;
+using Net.Tortevik.Destination.Dropbox;
 using Net.Tortevik.Destination.SkyDrive;
 
 namespace MySqlBF
@@ -32,6 +33,7 @@ namespace MySqlBF
             {
                 {"azure", typeof (AzureStorageConfiguration)},
                 {"box", typeof (BoxcomDestinationConfiguration)},
+                {"dropbox", typeof (DropboxDestinationConfiguration)},
                 {"googledrive", typeof (GoogleDriveDestinationConfiguration)},
                 {"onedrive", typeof (SkyDriveDestinationConfiguration)}
             };
