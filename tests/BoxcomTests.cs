@@ -53,19 +53,6 @@ namespace Back.Tests
             }
         }
 
-        private static string LocalFile(string name, string content)
-        {
-            string path = Tools.TempFile(name);
-            File.WriteAllText(path, content);
-            return path;
-        }
-
-        private string[] ListedNames(string path)
-        {
-            return Tools.Run("list", _jobFile, "1", path, "*").Split(new[] {'\n'}, StringSplitOptions.RemoveEmptyEntries)
-                .Select(x => x.Split('\t')[0]).ToArray();
-        }
-
         private static JToken StoredItem(string name)
         {
             return JArray.Parse(Tools.Get("/box/items")).SingleOrDefault(x => (string)x["name"] == name);
@@ -80,9 +67,9 @@ namespace Back.Tests
         [Fact]
         public void BackupIntoNestedPathCreatesTheFolders()
         {
-            Tools.Run("backup", _jobFile, "1", LocalFile("db.sql", "one"), "nested/deeper/db.sql");
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", "one"), "nested/deeper/db.sql");
 
-            Assert.Equal(new[] {"db.sql"}, ListedNames("nested/deeper"));
+            Assert.Equal(new[] {"db.sql"}, Tools.ListedNames(_jobFile, "nested/deeper", "*"));
             Assert.Contains("deeper\tFolder", Tools.Run("list", _jobFile, "1", "nested"));
         }
 
@@ -90,11 +77,11 @@ namespace Back.Tests
         public void BackingUpTheSameNameAgainStoresANewVersion()
         {
             string name = "v" + Guid.NewGuid().ToString("N") + ".sql";
-            Tools.Run("backup", _jobFile, "1", LocalFile(name, "one"));
-            string localFile = LocalFile(name, "three");
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile(name, "one"));
+            string localFile = Tools.LocalFile(name, "three");
             Tools.Run("backup", _jobFile, "1", localFile);
 
-            Assert.Equal(new[] {name}, ListedNames(""));
+            Assert.Equal(new[] {name}, Tools.ListedNames(_jobFile, "", "*"));
             Assert.Equal(2, (int)StoredItem(name)["versions"]);
             Assert.Contains("Verified", Tools.Run("verify", _jobFile, "1", localFile));
         }
@@ -102,7 +89,7 @@ namespace Back.Tests
         [Fact]
         public void VerifyReportsADifferentSizeAndAMissingFile()
         {
-            string localFile = LocalFile("db.sql", "12345");
+            string localFile = Tools.LocalFile("db.sql", "12345");
             Tools.Run("backup", _jobFile, "1", localFile);
             File.WriteAllText(localFile, "1234567");
 
@@ -115,12 +102,12 @@ namespace Back.Tests
         public void DeleteRemovesTheFileFromTheFolderAndTheTrash()
         {
             string name = "d" + Guid.NewGuid().ToString("N") + ".sql";
-            Tools.Run("backup", _jobFile, "1", LocalFile(name, "a"));
-            Tools.Run("backup", _jobFile, "1", LocalFile("b.sql", "b"));
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile(name, "a"));
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("b.sql", "b"));
 
             Tools.Run("delete", _jobFile, "1", name);
 
-            Assert.Equal(new[] {"b.sql"}, ListedNames(""));
+            Assert.Equal(new[] {"b.sql"}, Tools.ListedNames(_jobFile, "", "*"));
             Assert.Null(StoredItem(name));
         }
 
@@ -128,7 +115,7 @@ namespace Back.Tests
         public void DestinationTestPasses()
         {
             Assert.Contains("Box destination test: The Box destination works.", Tools.Run("test", _jobFile, "1"));
-            Assert.Empty(ListedNames(""));
+            Assert.Empty(Tools.ListedNames(_jobFile, "", "*"));
         }
 
         [Fact]
@@ -139,7 +126,7 @@ namespace Back.Tests
             string refreshToken = info.LoadExternalCommonData("Info.RefreshToken", null);
             info.SaveExternalCommonData("Info.AccessTokenExpirationUtc", DateTime.UtcNow.AddMinutes(10).ToString("s"));
 
-            Assert.Empty(ListedNames(""));
+            Assert.Empty(Tools.ListedNames(_jobFile, "", "*"));
 
             Assert.NotEqual(accessToken, info.LoadExternalCommonData("Info.AccessToken", null));
             Assert.True(DateTime.Parse(info.LoadExternalCommonData("Info.AccessTokenExpirationUtc", null)) > DateTime.UtcNow.AddMinutes(50));
@@ -150,9 +137,9 @@ namespace Back.Tests
         [Fact]
         public void AnErrorReplyGivesTheServiceMessage()
         {
-            Tools.Run("backup", _jobFile, "1", LocalFile("clash", "a file, not a folder"));
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("clash", "a file, not a folder"));
 
-            var exception = Assert.Throws<DestinationException>(() => Tools.Run("backup", _jobFile, "1", LocalFile("db.sql", "x"), "clash/db.sql"));
+            var exception = Assert.Throws<DestinationException>(() => Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", "x"), "clash/db.sql"));
             Assert.StartsWith("Box replied with error 409 (item_name_in_use): Item with the same name already exists See http",
                               exception.InnerException.Message);
         }

@@ -44,19 +44,6 @@ namespace Back.Tests
             Program.SaveJob(_jobFile, job);
         }
 
-        private static string LocalFile(string name, int length)
-        {
-            string path = Tools.TempFile(name);
-            File.WriteAllBytes(path, new byte[length]);
-            return path;
-        }
-
-        private string[] ListedNames(string path)
-        {
-            return Tools.Run("list", _jobFile, "1", path).Split(new[] {'\n'}, StringSplitOptions.RemoveEmptyEntries)
-                .Select(x => x.Split('\t')[0]).ToArray();
-        }
-
         [Fact]
         public void SignInWithACodeShowsTheUser()
         {
@@ -69,10 +56,10 @@ namespace Back.Tests
         {
             SignIn();
             Assert.Contains("Uploaded Google Drive:nested/deep/db.sql",
-                            Tools.Run("backup", _jobFile, "1", LocalFile("db.sql", 600 * 1024), "nested/deep/db.sql"));
+                            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", new string('x', 600 * 1024)), "nested/deep/db.sql"));
 
-            Assert.Equal(new[] {"db.sql"}, ListedNames("nested/deep"));
-            Assert.Empty(ListedNames(""));
+            Assert.Equal(new[] {"db.sql"}, Tools.ListedNames(_jobFile, "nested/deep", "*"));
+            Assert.Empty(Tools.ListedNames(_jobFile, "", "*"));
             Assert.NotEqual("", _configuration.ConfigurationInfo.LoadExternalCommonData("Files.BackupId", ""));
         }
 
@@ -80,7 +67,7 @@ namespace Back.Tests
         public void VerifyReportsADifferentSize()
         {
             SignIn();
-            string localFile = LocalFile("db.sql", 5);
+            string localFile = Tools.LocalFile("db.sql", "xxxxx");
             Tools.Run("backup", _jobFile, "1", localFile);
             Assert.Contains("Verified", Tools.Run("verify", _jobFile, "1", localFile));
 
@@ -92,12 +79,12 @@ namespace Back.Tests
         public void DeleteRemovesOneFile()
         {
             SignIn();
-            Tools.Run("backup", _jobFile, "1", LocalFile("a.sql", 1));
-            Tools.Run("backup", _jobFile, "1", LocalFile("b.sql", 1));
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("a.sql", "x"));
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("b.sql", "x"));
 
             Tools.Run("delete", _jobFile, "1", "a.sql");
 
-            Assert.Equal(new[] {"b.sql"}, ListedNames(""));
+            Assert.Equal(new[] {"b.sql"}, Tools.ListedNames(_jobFile, "", "*"));
         }
 
         [Fact]
@@ -105,7 +92,7 @@ namespace Back.Tests
         {
             SignIn();
             Assert.Contains("„Google Drive“ destination has been successfully validated!", Tools.Run("test", _jobFile, "1"));
-            Assert.Empty(ListedNames(""));
+            Assert.Empty(Tools.ListedNames(_jobFile, "", "*"));
         }
 
         [Fact]
@@ -120,7 +107,7 @@ namespace Back.Tests
 
             var exception = Assert.Throws<DestinationException>(() => Tools.Run("backup", _jobFile, "1", localFile));
             Assert.Contains("Failed to upload file \"huge.sql\". File length: 16106127360. Free space on Drive:", exception.InnerException.Message);
-            Assert.Empty(ListedNames(""));
+            Assert.Empty(Tools.ListedNames(_jobFile, "", "*"));
         }
 
         [Fact]
@@ -130,10 +117,10 @@ namespace Back.Tests
             _configuration.ConfigurationInfo.SaveExternalCommonData("Files.BackupPath", _configuration.Path);
             _configuration.ConfigurationInfo.SaveExternalCommonData("Files.BackupId", "missing");
 
-            Tools.Run("backup", _jobFile, "1", LocalFile("db.sql", 1));
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", "x"));
 
             Assert.NotEqual("missing", _configuration.ConfigurationInfo.LoadExternalCommonData("Files.BackupId", ""));
-            Assert.Equal(new[] {"db.sql"}, ListedNames(""));
+            Assert.Equal(new[] {"db.sql"}, Tools.ListedNames(_jobFile, "", "*"));
         }
 
         [Fact]

@@ -50,13 +50,6 @@ namespace Back.Tests
             }
         }
 
-        private static string LocalFile(string name, string content)
-        {
-            string path = Tools.TempFile(name);
-            File.WriteAllText(path, content);
-            return path;
-        }
-
         [Theory]
         [InlineData(OneDriveApiType.Live, "Live User", typeof (SkyDriveDestination))]
         [InlineData(OneDriveApiType.Graph, "Graph User", typeof (OneDriveGraphDestination))]
@@ -74,11 +67,11 @@ namespace Back.Tests
         public void BackedUpFileIsListedVerifiedAndDeleted(OneDriveApiType apiType)
         {
             SignIn(apiType);
-            string localFile = LocalFile("db.sql", "12345");
+            string localFile = Tools.LocalFile("db.sql", "12345");
             IBackupDestination destination = Program.LoadJob(_jobFile).Destinations[0].CreateDestination();
             destination.Configuration.JobDescription = new JobDescription {ExecutionMode = ApplicationExecutionMode.Licensed, LicenseLevel = 2};
             Program.Backup(destination, new FileInfo(localFile), "nested/deeper/db.sql", new StringWriter());
-            Program.Backup(destination, new FileInfo(LocalFile("notes.txt", "n")), "nested/deeper/notes.txt", new StringWriter());
+            Program.Backup(destination, new FileInfo(Tools.LocalFile("notes.txt", "n")), "nested/deeper/notes.txt", new StringWriter());
 
             Assert.StartsWith("db.sql\tFile", Tools.Run("list", _jobFile, "1", "nested/deeper", "*.sql"));
             Assert.Equal(2, Tools.Run("list", _jobFile, "1", "nested/deeper", "*").Trim().Split('\n').Length);
@@ -126,7 +119,7 @@ namespace Back.Tests
 
             Assert.False(Program.LoadJob(_jobFile).Destinations[0].CreateDestination().CheckExecution(out message));
             Assert.StartsWith("You need at least \"Level 2\" license", message);
-            var error = Assert.Throws<InvalidOperationException>(() => Tools.Run("backup", _jobFile, "1", LocalFile("db.sql", "1")));
+            var error = Assert.Throws<InvalidOperationException>(() => Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", "1")));
             Assert.Equal(message, error.Message);
         }
 
