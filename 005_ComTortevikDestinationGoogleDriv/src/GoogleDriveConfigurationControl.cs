@@ -105,12 +105,12 @@ namespace Com.Tortevik.Destination.GoogleDrive
         /// </summary>
         private void OnInitializeAuthorization(object sender, InitializeAuthorizationEventArgs e)
         {
-            authUriTextBox.Text = e.AuthUri.ToString();
+            authUriTextBox.Text = e.AuthUri.AbsoluteUri;
             // Mono's shell execute never hands a URL on to xdg-open, so on Unix xdg-open is started by name.
             if (Environment.OSVersion.Platform == PlatformID.Unix)
-                Process.Start("xdg-open", "\"" + e.AuthUri + "\"");
+                Process.Start("xdg-open", "\"" + e.AuthUri.AbsoluteUri + "\"");
             else
-                Process.Start(e.AuthUri.ToString());
+                Process.Start(e.AuthUri.AbsoluteUri);
             using (var form = new AuthCodeForm())
             {
                 if (form.ShowDialog(this) == DialogResult.OK && form.AuthCode.Length > 0)
