@@ -115,18 +115,22 @@ namespace Back.Tests
         [Fact]
         public void KeepInfoKeepsOnlyRecentBackups()
         {
-            var now = new DateTime(2026, 12, 13);
-            Func<int, FileType, IRemoteFileInfo> file = (age, type) => new DefaultRemoteFileInfo
+            var now = DateTime.Now;
+            Func<DateTime, FileType, IRemoteFileInfo> file = (date, type) => new DefaultRemoteFileInfo
                 {
                     Type = type,
-                    Attributes = new DefaultRemoteFileAttributes {UpdatedDateTime = now.AddDays(-age)}
+                    Attributes = new DefaultRemoteFileAttributes {UpdatedDateTime = date}
                 };
             var keepInfo = new KeepInfo {Enabled = true, Days = 7};
 
-            Assert.True(keepInfo.Keeps(file(7, FileType.File), now));
-            Assert.False(keepInfo.Keeps(file(8, FileType.File), now));
-            Assert.True(keepInfo.Keeps(file(8, FileType.Folder), now));
-            Assert.True(new KeepInfo {Enabled = false, Days = 7}.Keeps(file(30, FileType.File), now));
+            Assert.True(keepInfo.Keeps(file(now.AddDays(-7), FileType.File), now));
+            Assert.False(keepInfo.Keeps(file(now.AddDays(-8), FileType.File), now));
+            Assert.True(keepInfo.Keeps(file(now.AddDays(-8), FileType.Folder), now));
+            Assert.True(new KeepInfo {Enabled = false, Days = 7}.Keeps(file(now.AddDays(-30), FileType.File), now));
+            // UTC times (OneDrive, Dropbox) against the local now: tests/run sets a time zone far from UTC
+            keepInfo.Days = 1;
+            Assert.True(keepInfo.Keeps(file(DateTime.UtcNow.AddHours(-12), FileType.File), now));
+            Assert.False(keepInfo.Keeps(file(DateTime.UtcNow.AddHours(-30), FileType.File), now));
         }
     }
 }

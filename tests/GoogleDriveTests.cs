@@ -7,6 +7,7 @@ using System.Threading;
 using Com.Tortevik.Destination.GoogleDrive;
 using MySqlBF;
 using Net.Tortevik.Destination.Core;
+using Net.Tortevik.Destination.Data;
 using Xunit;
 
 namespace Back.Tests
@@ -51,16 +52,37 @@ namespace Back.Tests
             Assert.Contains("1. Google Drive: Stand-in User: " + _configuration.Path, Tools.Run("text", _jobFile));
         }
 
-        [Fact]
-        public void BackupInChunksIntoANestedPathIsListed()
+        /// <summary>Puts a file into a folder under the backup folder, as last modified the given days ago.</summary>
+        private void PutFile(string folder, string title, int days)
         {
+            using (var client = new WebClient {BaseAddress = Tools.Setting("GOOGLEDRIVE_DRIVE_URI")})
+            {
+                client.Headers[HttpRequestHeader.Authorization] = "Bearer " + _configuration.ConfigurationInfo.LoadExternalCommonData("Info.AccessToken", "");
+                string id = _configuration.ConfigurationInfo.LoadExternalCommonData("Files.BackupId", "");
+                foreach (string name in folder.Split('/'))
+                {
+                    id = Regex.Match(client.DownloadString($"files?q=title = '{name}' and '{id}' in parents"), "\"id\":\"(\\w+)\"").Groups[1].Value;
+                }
+                client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                client.UploadString("files", $"{{\"title\":\"{title}\",\"parents\":[{{\"id\":\"{id}\"}}],\"modifiedDate\":\"{DateTime.UtcNow.AddDays(-days):yyyy-MM-ddTHH:mm:ssZ}\"}}");
+            }
+        }
+
+        [Fact]
+        public void BackupInChunksIntoANestedPathIsListedAndDeletesExpiredBackups()
+        {
+            _configuration.KeepInfo = new KeepInfo {Enabled = true, Days = 2};
             SignIn();
             Assert.Contains("Uploaded Google Drive:nested/deep/db.sql",
                             Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", new string('x', 600 * 1024)), "nested/deep/db.sql"));
+            PutFile("nested/deep", "old.sql", 5);
+            PutFile("nested/deep", "recent.sql", 1);
 
-            Assert.Equal(new[] {"db.sql"}, Tools.ListedNames(_jobFile, "nested/deep", "*"));
+            string output = Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db2.sql", "x"), "nested/deep/db2.sql");
+
+            Assert.Contains("Deleted Google Drive:nested/deep/old.sql", output);
+            Assert.Equal(new[] {"db.sql", "db2.sql", "recent.sql"}, Tools.ListedNames(_jobFile, "nested/deep", "*").OrderBy(x => x));
             Assert.Empty(Tools.ListedNames(_jobFile, "", "*"));
-            Assert.NotEqual("", _configuration.ConfigurationInfo.LoadExternalCommonData("Files.BackupId", ""));
         }
 
         [Fact]

@@ -692,7 +692,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 var fileList = requestForList.Fetch();                
                 // Filtering by pattern happens on the client after each page; an empty or null
                 // pattern keeps every file.
-                result.AddRange(fileList.Items.Where(x => String.IsNullOrEmpty(searchPattern) || IsFitMask(x.Title, searchPattern)).Select(x => new GoogleDriveFileInfo(x) { Path = path }));
+                result.AddRange(fileList.Items.Where(x => String.IsNullOrEmpty(searchPattern) || IsFitMask(x.Title, searchPattern)).Select(x => new GoogleDriveFileInfo(x) { Path = path, Type = FileType.File }));
                 requestForList.PageToken = fileList.NextPageToken;
             }
             while (!String.IsNullOrEmpty(requestForList.PageToken));

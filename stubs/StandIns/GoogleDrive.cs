@@ -1,7 +1,7 @@
 // Stand-in of Google's sign-in and Drive v2 API under /googledrive: an authorize page that shows a code, a token
 // endpoint (code and refresh grants, refusing tokens it never issued), userinfo, about (a 15 GB quota less what it
 // keeps), files get / list (the q terms title, mimeType, trashed, 'id' in parents) / insert / delete and the
-// resumable upload. Keeps the folders and files it is sent, in memory.
+// resumable upload. Keeps the folders and files it is sent (with the modifiedDate sent, if any), in memory.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -17,7 +17,7 @@ public static class GoogleDrive
         public string Id = Guid.NewGuid().ToString("N");
         public string Title, MimeType, Description, OriginalFilename, FileExtension;
         public List<string> Parents = new();
-        public DateTime Created = DateTime.UtcNow;
+        public DateTime Created = DateTime.UtcNow, Modified;
         public byte[] Content;
     }
 
@@ -198,6 +198,7 @@ public static class GoogleDrive
         Description = (string)json["description"],
         OriginalFilename = (string)json["originalFilename"],
         FileExtension = (string)json["fileExtension"],
+        Modified = (DateTime?)json["modifiedDate"] ?? DateTime.UtcNow,
         Parents = json["parents"]?.AsArray().Select(x => (string)x["id"]).ToList() ?? new List<string> { Root.Id },
         Content = content
     };
@@ -213,7 +214,7 @@ public static class GoogleDrive
         fileExtension = item.FileExtension,
         labels = new { trashed = false },
         createdDate = item.Created.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'"),
-        modifiedDate = item.Created.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'"),
+        modifiedDate = item.Modified.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'"),
         parents = item.Parents.Select(x => new { kind = "drive#parentReference", id = x, isRoot = x == Root.Id }),
         fileSize = item.Content?.LongLength.ToString()
     };

@@ -22,14 +22,16 @@ namespace Net.Tortevik.Destination.Data
 		public int Days { get; set; }
 
 		/// <summary>
-		/// Whether the remote file is still kept at the given time.
+		/// Whether the remote file is still kept at the given time; local and UTC times are both
+		/// compared in UTC.
 		/// </summary>
 		public bool Keeps(IRemoteFileInfo file, DateTime now)
 		{
 			var date = file.Attributes == null
 				? null
 				: file.Attributes.UpdatedDateTime ?? file.Attributes.CreatedDateTime;
-			return !Enabled || file.Type != FileType.File || date == null || date.Value >= now.AddDays(-Days);
+			return !Enabled || file.Type != FileType.File || date == null
+				|| date.Value.ToUniversalTime() >= now.ToUniversalTime().AddDays(-Days);
 		}
 	}
 }
