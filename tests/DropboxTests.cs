@@ -39,8 +39,11 @@ namespace Back.Tests
             return DropboxDestinationConnection.GetAccessToken(requestToken, null);
         }
 
-        /// <summary>A job with one Dropbox destination; with oauth2, the OAuth 2 token the control keeps too.</summary>
-        private void SaveJob(string token, string secret, bool oauth2)
+        /// <summary>
+        /// A job with one Dropbox destination in the folder (the test's own by default); with oauth2, the OAuth 2
+        /// token the control keeps too.
+        /// </summary>
+        private void SaveJob(string token, string secret, bool oauth2, string folder = null)
         {
             var job = new Job();
             job.Destinations.Add(new DropboxDestinationConfiguration
@@ -48,7 +51,7 @@ namespace Back.Tests
                                          AccessToken = token,
                                          AccessSecret = secret,
                                          Auth2Token = oauth2 ? DropboxAuthorization.GetTokenFromOAuth1(DropboxDestinationConnection.GetApi(token, secret)) : null,
-                                         Path = _folder
+                                         Path = folder ?? _folder
                                      });
             Program.SaveJob(_jobFile, job);
         }
@@ -65,10 +68,14 @@ namespace Back.Tests
             string localFile = Tools.TempFile("big.sql");
             File.WriteAllBytes(localFile, new byte[4 * 1024 * 1024 + 1000]);
 
+            // beside files whose names the search matches too
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("mybig.sql", "a"));
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("big.sql", "b"), "nested/big.sql");
+
             Assert.Contains("Uploaded Dropbox:big.sql", Tools.Run("backup", _jobFile, "1", localFile));
 
-            Entry found = DropboxDestinationConnection.GetApi(_accessToken.Value, _accessToken.Secret).Search(_folder, "big.sql").Single();
-            Assert.Equal("/" + _folder + "/big.sql", found.Path);
+            Entry found = DropboxDestinationConnection.GetApi(_accessToken.Value, _accessToken.Secret).Search(_folder, "big.sql")
+                .Single(x => x.Path == "/" + _folder + "/big.sql");
             Assert.Equal(4 * 1024 * 1024 + 1000, found.Bytes);
         }
 
@@ -82,6 +89,13 @@ namespace Back.Tests
             Assert.Equal(new[] {"db1.sql"}, Tools.ListedNames(_jobFile, "", "*.sql"));
             Assert.Equal(new[] {"notes.txt"}, Tools.ListedNames(_jobFile, "", "no?es.*"));
             Assert.Equal(new[] {"db2.sql"}, Tools.ListedNames(_jobFile, "nested", "*"));
+
+            // a job with no folder lists the root, beside the other tests' folders
+            SaveJob(_accessToken.Value, _accessToken.Secret, true, "");
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile(_folder + ".sql", "four"));
+            string[] names = Tools.ListedNames(_jobFile, "", "*.sql");
+            Assert.Contains(_folder + ".sql", names);
+            Assert.All(names, x => Assert.EndsWith(".sql", x));
         }
 
         [Fact]
@@ -121,6 +135,7 @@ namespace Back.Tests
             var error = Assert.Throws<DestinationException>(() => Tools.Run("list", _jobFile, "1"));
 
             Assert.Equal(512, error.Code);
+            Assert.Equal("Dropbox.Api1 is closed.", error.Message);
             Assert.Contains("401", Assert.IsType<DropboxApiException>(error.GetBaseException()).Message);
         }
 

@@ -137,12 +137,14 @@ namespace Net.Tortevik.Destination.Dropbox
             // search the list of files available on Dropbox for this file
             try
             {
-                // Only exactly one match counts as found; zero or several matches return false.
+                // The search matches parts of names and looks in subfolders too: only the hit at the
+                // file's own path counts.
                 IList<Entry> searchEntries = dropbox.Search(dirName, fileName);
+                var entry = searchEntries.FirstOrDefault(x => IsPathOf(x, path));
                 // check if this file already exists
-                if (searchEntries.Count == 1)
+                if (entry != null)
                 {
-                    return !searchEntries[0].IsDirectory;
+                    return !entry.IsDirectory;
                 }
             }
             catch (Exception ex)
@@ -467,9 +469,9 @@ namespace Net.Tortevik.Destination.Dropbox
 
             try
             {
-                // With an empty root path every entry is returned and the pattern is ignored.
+                // The root and every folder are filtered by the pattern alike.
                 var filesInfo = dropbox.GetMetadata(path).Contents.Where(
-                                x => string.IsNullOrEmpty(path) || IsFitMask(ExtractFileName(x.Path), searchPattern));
+                                x => IsFitMask(ExtractFileName(x.Path), searchPattern));
                 result.AddRange(filesInfo.Select(ConvertFileInfo));
             }
             catch (Exception ex)
@@ -499,10 +501,11 @@ namespace Net.Tortevik.Destination.Dropbox
             try
             {
                 IList<Entry> searchEntries = dropbox.Search(dirName, fileName);
-                // Zero or several matches are reported as not found.
-                if (searchEntries.Count == 1)
+                // Of the matches, only the one at the file's own path counts; without it the file is
+                // reported as not found.
+                var remoteFile = searchEntries.FirstOrDefault(x => IsPathOf(x, remotePath));
+                if (remoteFile != null)
                 {
-                    var remoteFile = searchEntries[0];
                     var result = remoteFile.Bytes == localFile.Length;
                     message = result ? string.Empty :
                         string.Format(LocalStrings.FileSizeNotEqualsMessage, 
@@ -567,6 +570,15 @@ namespace Net.Tortevik.Destination.Dropbox
             {
                 DoCreateFolder(string.Empty);
             }
+        }
+
+        /// <summary>
+        /// Whether the search hit is at the path, compared as the search answers it ("/" before the
+        /// path) and ignoring case, as Dropbox does.
+        /// </summary>
+        private static bool IsPathOf(Entry entry, string path)
+        {
+            return string.Equals(entry.Path, "/" + path, StringComparison.OrdinalIgnoreCase);
         }
 
         private DropboxDestinationConnection GetDropboxConnection()

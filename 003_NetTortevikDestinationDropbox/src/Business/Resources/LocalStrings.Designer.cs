@@ -57,7 +57,7 @@ namespace Net.Tortevik.Destination.Dropbox.Business.Resources {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Dropbox.Api1 closed at {0}..
+        ///   Ищет локализованную строку, похожую на Dropbox.Api1 is closed..
         /// </summary>
         internal static string DropboxApi1ClosedErrorMessage {
             get {
