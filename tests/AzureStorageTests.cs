@@ -31,7 +31,7 @@ namespace Back.Tests
         public void BackedUpFilesAreListedByMask()
         {
             Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db1.sql", "one"));
-            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db2.sql", "two"), "nested/db2.sql");
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db2.sql", "two"), "nested");
             Tools.Run("backup", _jobFile, "1", Tools.LocalFile("notes.txt", "three"));
 
             Assert.Equal(new[] {"db1.sql"}, Tools.ListedNames(_jobFile, "", "*.sql"));

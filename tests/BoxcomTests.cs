@@ -67,7 +67,7 @@ namespace Back.Tests
         [Fact]
         public void BackupIntoNestedPathCreatesTheFolders()
         {
-            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", "one"), "nested/deeper/db.sql");
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", "one"), "nested/deeper");
 
             Assert.Equal(new[] {"db.sql"}, Tools.ListedNames(_jobFile, "nested/deeper", "*"));
             Assert.Contains("deeper\tFolder", Tools.Run("list", _jobFile, "1", "nested"));
@@ -139,7 +139,7 @@ namespace Back.Tests
         {
             Tools.Run("backup", _jobFile, "1", Tools.LocalFile("clash", "a file, not a folder"));
 
-            var exception = Assert.Throws<DestinationException>(() => Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", "x"), "clash/db.sql"));
+            var exception = Assert.Throws<DestinationException>(() => Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", "x"), "clash"));
             Assert.StartsWith("Box replied with error 409 (item_name_in_use): Item with the same name already exists See http",
                               exception.InnerException.Message);
         }

@@ -70,7 +70,7 @@ namespace Back.Tests
 
             // beside files whose names the search matches too
             Tools.Run("backup", _jobFile, "1", Tools.LocalFile("mybig.sql", "a"));
-            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("big.sql", "b"), "nested/big.sql");
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("big.sql", "b"), "nested");
 
             Assert.Contains("Uploaded Dropbox:big.sql", Tools.Run("backup", _jobFile, "1", localFile));
 
@@ -83,7 +83,7 @@ namespace Back.Tests
         public void BackedUpFilesAreListedByMask()
         {
             Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db1.sql", "one"));
-            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db2.sql", "two"), "nested/db2.sql");
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db2.sql", "two"), "nested");
             Tools.Run("backup", _jobFile, "1", Tools.LocalFile("notes.txt", "three"));
 
             Assert.Equal(new[] {"db1.sql"}, Tools.ListedNames(_jobFile, "", "*.sql"));

@@ -74,11 +74,11 @@ namespace Back.Tests
             _configuration.KeepInfo = new KeepInfo {Enabled = true, Days = 2};
             SignIn();
             Assert.Contains("Uploaded Google Drive:nested/deep/db.sql",
-                            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", new string('x', 600 * 1024)), "nested/deep/db.sql"));
+                            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", new string('x', 600 * 1024)), "nested/deep"));
             PutFile("nested/deep", "old.sql", 5);
             PutFile("nested/deep", "recent.sql", 1);
 
-            string output = Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db2.sql", "x"), "nested/deep/db2.sql");
+            string output = Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db2.sql", "x"), "nested/deep");
 
             Assert.Contains("Deleted Google Drive:nested/deep/old.sql", output);
             Assert.Equal(new[] {"db.sql", "db2.sql", "recent.sql"}, Tools.ListedNames(_jobFile, "nested/deep", "*").OrderBy(x => x));

@@ -71,11 +71,13 @@ namespace Back.Tests
             Assert.Equal("p@ss word", Program.LoadJob(jobFile).Smtp.SmtpPassword);
         }
 
-        [Fact]
-        public void UnversionedJobFileIsUpgradedAndRead()
+        [Theory]
+        [InlineData("")]
+        [InlineData(" xmlns:tortevik=\"" + XdSerializer.TortevikSpace + "\" tortevik:version=\"0\"")]
+        public void OldJobFileIsUpgradedAndRead(string version)
         {
             string jobFile = Tools.TempFile("old.xml");
-            File.WriteAllText(jobFile, "<Job SendThroughMailService=\"true\"><Smtp SmtpServer=\"mail.example.test\" SmtpPort=\"465\" SmtpPassword=\"plain\" /></Job>");
+            File.WriteAllText(jobFile, "<Job" + version + " SendThroughMailService=\"true\"><Smtp SmtpServer=\"mail.example.test\" SmtpPort=\"465\" SmtpPassword=\"plain\" /></Job>");
 
             Job job = Program.LoadJob(jobFile);
 

@@ -70,8 +70,8 @@ namespace Back.Tests
             string localFile = Tools.LocalFile("db.sql", "12345");
             IBackupDestination destination = Program.LoadJob(_jobFile).Destinations[0].CreateDestination();
             destination.Configuration.JobDescription = new JobDescription {ExecutionMode = ApplicationExecutionMode.Licensed, LicenseLevel = 2};
-            Program.Backup(destination, new FileInfo(localFile), "nested/deeper/db.sql", new StringWriter());
-            Program.Backup(destination, new FileInfo(Tools.LocalFile("notes.txt", "n")), "nested/deeper/notes.txt", new StringWriter());
+            Program.Backup(destination, new FileInfo(localFile), "nested/deeper", new StringWriter());
+            Program.Backup(destination, new FileInfo(Tools.LocalFile("notes.txt", "n")), "nested/deeper", new StringWriter());
 
             Assert.StartsWith("db.sql\tFile", Tools.Run("list", _jobFile, "1", "nested/deeper", "*.sql"));
             Assert.Equal(2, Tools.Run("list", _jobFile, "1", "nested/deeper", "*").Trim().Split('\n').Length);

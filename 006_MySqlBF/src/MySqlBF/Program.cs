@@ -57,7 +57,7 @@ namespace MySqlBF
   configure JOB KIND                                       adds a destination of a KIND in a window
   text JOB                                                 lists the destinations with their consistency messages
   test JOB N                                               tests a destination
-  backup JOB N FILE [REMOTEPATH]                           backs a file up, verifies it, deletes expired backups
+  backup JOB N FILE [FOLDER]                               backs a file up, verifies it, deletes expired backups
   list JOB N [PATH] [MASK]                                 lists remote files
   verify JOB N FILE [REMOTEPATH]                           compares a remote file with the local one
   delete JOB N REMOTEPATH                                  deletes a remote file";
@@ -180,19 +180,21 @@ namespace MySqlBF
         }
 
         /// <summary>
-        /// Uploads the file once the destination may run, verifies it where asked, then deletes the
-        /// backups beside it that the destination's KeepInfo no longer keeps.
+        /// Uploads the file under its own name into the remote folder (the root by default) once the
+        /// destination may run, verifies it where asked, then deletes the backups beside it that the
+        /// destination's KeepInfo no longer keeps.
         /// </summary>
-        public static void Backup(IBackupDestination destination, FileInfo localFile, string remotePath, TextWriter output)
+        public static void Backup(IBackupDestination destination, FileInfo localFile, string remoteFolder, TextWriter output)
         {
             string message;
             if (!destination.CheckExecution(out message))
             {
                 throw new InvalidOperationException(message);
             }
-            remotePath = remotePath ?? localFile.Name;
             Connected(destination, files =>
                 {
+                    string folder = (remoteFolder ?? string.Empty).TrimEnd(files.PathSeparator);
+                    string remotePath = folder.Length == 0 ? localFile.Name : folder + files.PathSeparator[0] + localFile.Name;
                     files.UploadFile(localFile, remotePath);
                     output.WriteLine("Uploaded {0}", files.GetDestinationTextToLog(remotePath));
                     if ((files.IsNeedToVerifyFile || destination.Configuration.CheckSizeAfterUploading) &&
@@ -200,12 +202,10 @@ namespace MySqlBF
                     {
                         throw new InvalidOperationException(message);
                     }
-                    int index = remotePath.LastIndexOfAny(files.PathSeparator);
-                    string folder = index < 0 ? string.Empty : remotePath.Substring(0, index);
                     foreach (IRemoteFileInfo file in files.Search(folder, "*")
                         .Where(x => !destination.Configuration.KeepInfo.Keeps(x, DateTime.Now)))
                     {
-                        string expired = index < 0 ? file.Name : folder + files.PathSeparator[0] + file.Name;
+                        string expired = folder.Length == 0 ? file.Name : folder + files.PathSeparator[0] + file.Name;
                         files.DeleteFile(expired);
                         output.WriteLine("Deleted {0}", files.GetDestinationTextToLog(expired));
                     }
