@@ -194,7 +194,8 @@ namespace MySqlBF
             Connected(destination, files =>
                 {
                     string folder = (remoteFolder ?? string.Empty).TrimEnd(files.PathSeparator);
-                    string remotePath = folder.Length == 0 ? localFile.Name : folder + files.PathSeparator[0] + localFile.Name;
+                    Func<string, string> inFolder = name => folder.Length == 0 ? name : folder + files.PathSeparator[0] + name;
+                    string remotePath = inFolder(localFile.Name);
                     files.UploadFile(localFile, remotePath);
                     output.WriteLine("Uploaded {0}", files.GetDestinationTextToLog(remotePath));
                     if ((files.IsNeedToVerifyFile || destination.Configuration.CheckSizeAfterUploading) &&
@@ -205,7 +206,7 @@ namespace MySqlBF
                     foreach (IRemoteFileInfo file in files.Search(folder, "*")
                         .Where(x => !destination.Configuration.KeepInfo.Keeps(x, DateTime.Now)))
                     {
-                        string expired = folder.Length == 0 ? file.Name : folder + files.PathSeparator[0] + file.Name;
+                        string expired = inFolder(file.Name);
                         files.DeleteFile(expired);
                         output.WriteLine("Deleted {0}", files.GetDestinationTextToLog(expired));
                     }
