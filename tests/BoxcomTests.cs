@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
 using MySqlBF;
 using Net.Tortevik.Destination.Boxcom;
 using Net.Tortevik.Destination.Core;
+using Net.Tortevik.Destination.Data;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -58,6 +62,23 @@ namespace Back.Tests
             return JArray.Parse(Tools.Get("/box/items")).SingleOrDefault(x => (string)x["name"] == name);
         }
 
+        /// <summary>Uploads a file into the job's folder straight to the stand-in, as modified the given days ago.</summary>
+        private void PutFile(string name, double days)
+        {
+            using (var client = new HttpClient())
+            using (var form = new MultipartFormDataContent
+                {
+                    {new StringContent(name), "filename"}, {new StringContent((string)StoredItem(_path.Split('/')[1])["id"]), "parent_id"},
+                    {new StringContent(DateTime.UtcNow.AddDays(-days).ToString("yyyy-MM-ddTHH:mm:ssZ")), "content_modified_at"},
+                    {new ByteArrayContent(new byte[1]), "file", name}
+                })
+            {
+                client.DefaultRequestHeaders.Authorization =
+                    new AuthenticationHeaderValue("Bearer", _configuration.ConfigurationInfo.LoadExternalCommonData("Info.AccessToken", ""));
+                client.PostAsync(Tools.Setting("BOXCOM_UPLOAD_URI") + "/files/content", form).Result.EnsureSuccessStatusCode();
+            }
+        }
+
         [Fact]
         public void SignedInTextShowsUserAndPath()
         {
@@ -71,6 +92,33 @@ namespace Back.Tests
 
             Assert.Equal(new[] {"db.sql"}, Tools.ListedNames(_jobFile, "nested/deeper", "*"));
             Assert.Contains("deeper\tFolder", Tools.Run("list", _jobFile, "1", "nested"));
+        }
+
+        [Fact]
+        public void BackupDeletesTheExpiredBackupsBesideIt()
+        {
+            _configuration.KeepInfo = new KeepInfo {Enabled = true, Days = 2};
+            var job = new Job();
+            job.Destinations.Add(_configuration);
+            Program.SaveJob(_jobFile, job);
+            Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", "x"));
+            PutFile("old.sql", 2.5);
+            PutFile("recent.sql", 1.5);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            // a culture that writes the day before the month
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                string output = Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db2.sql", "x"));
+
+                Assert.Contains("Deleted Box:old.sql", output);
+                Assert.Equal(new[] {"db.sql", "db2.sql", "recent.sql"}, Tools.ListedNames(_jobFile, "", "*").OrderBy(x => x));
+                Assert.Contains("recent.sql\tFile\t" + DateTime.Now.AddDays(-1.5).ToString("d"), Tools.Run("list", _jobFile, "1", "", "recent.sql"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 // Stand-in of the Box service: the sign-in (an authorize page that shows a code to paste, the token endpoint for the
 // code and refresh grants) and the 2.0 API the Box destination calls (users/me, folders, files, uploads with the
-// 409 conflict, delete and trash). Keeps the folders and files it is sent in memory; lists them at /box/items.
+// 409 conflict, delete and trash). Keeps the folders and files it is sent in memory; lists them at /box/items. Dates
+// are answered with an offset, as Box gives them; an upload's content_modified_at is kept as the file's modified time.
+using System.Globalization;
 using System.Security.Cryptography;
 
 public static class Box
@@ -60,8 +62,8 @@ public static class Box
         });
         api.MapGet("/2.0/users/me", () => Results.Json(new
         {
-            type = "user", id = "1", name = "Stand-in User", login = "user@example.test", created_at = "2026-01-01T00:00:00Z",
-            modified_at = "2026-01-01T00:00:00Z", language = "en", space_amount = 10737418240L, space_used = UsedSpace(),
+            type = "user", id = "1", name = "Stand-in User", login = "user@example.test", created_at = "2026-01-01T00:00:00-08:00",
+            modified_at = "2026-01-01T00:00:00-08:00", language = "en", space_amount = 10737418240L, space_used = UsedSpace(),
             max_upload_size = 2147483648L, status = "active", job_title = "", phone = "", address = "", avatar_url = ""
         }));
         api.MapGet("/2.0/folders/{id}", (string id, int? limit, int? offset) =>
@@ -96,7 +98,10 @@ public static class Box
                     return NotFound();
                 if (Child(parentId, name) is { } existing)
                     return Conflict(existing);
-                return Results.Json(new { total_count = 1, entries = new[] { Mini(Add("file", name, parentId, content)) } }, statusCode: 201);
+                var added = Add("file", name, parentId, content);
+                if (DateTime.TryParse(form["content_modified_at"], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out var modifiedAt))
+                    added.ModifiedAt = modifiedAt;
+                return Results.Json(new { total_count = 1, entries = new[] { Mini(added) } }, statusCode: 201);
             }
         });
         api.MapPost("/upload/api/2.0/files/{id}/content", async (string id, HttpRequest request) =>
@@ -161,8 +166,8 @@ public static class Box
         var result = new Dictionary<string, object>
         {
             ["type"] = item.Type, ["id"] = item.Id, ["name"] = item.Name, ["sequence_id"] = (item.Versions - 1).ToString(),
-            ["etag"] = (item.Versions - 1).ToString(), ["created_at"] = item.CreatedAt.ToString("yyyy-MM-ddTHH:mm:ssZ"),
-            ["modified_at"] = item.ModifiedAt.ToString("yyyy-MM-ddTHH:mm:ssZ"), ["item_status"] = "active"
+            ["etag"] = (item.Versions - 1).ToString(), ["created_at"] = item.CreatedAt.ToString("yyyy-MM-ddTHH:mm:sszzz"),
+            ["modified_at"] = item.ModifiedAt.ToString("yyyy-MM-ddTHH:mm:sszzz"), ["item_status"] = "active"
         };
         if (item.Content != null)
             result["size"] = item.Content.Length;

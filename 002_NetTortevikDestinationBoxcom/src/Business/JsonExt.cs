@@ -24,6 +24,9 @@ namespace Net.Tortevik.Destination.Boxcom.Business
         public static DateTime? GetDateTimeValue(this JObject data, String propertyName)
         {
             JToken token = data.GetValue(propertyName);
+            // A date that Json.NET has already read is taken as it is, keeping its kind.
+            if (token != null && token.Type == JTokenType.Date)
+                return token.Value<DateTime>();
             // Absent and empty values are treated the same and both give null.
             String date = token != null ? token.Value<String>() : String.Empty;
             if (String.IsNullOrEmpty(date))
