@@ -15,16 +15,14 @@ namespace Back.Tests
 
         public AzureStorageTests()
         {
-            var job = new Job();
-            job.Destinations.Add(new AzureStorageConfiguration
-                                     {
-                                         AccountName = Tools.Setting("AZURITE_ACCOUNT"),
-                                         AccessKey = Tools.Setting("AZURITE_KEY"),
-                                         ContainerName = "c" + Guid.NewGuid().ToString("N"),
-                                         Path = "daily",
-                                         UseHttps = false
-                                     });
-            Program.SaveJob(_jobFile, job);
+            Tools.SaveJob(_jobFile, new AzureStorageConfiguration
+                                        {
+                                            AccountName = Tools.Setting("AZURITE_ACCOUNT"),
+                                            AccessKey = Tools.Setting("AZURITE_KEY"),
+                                            ContainerName = "c" + Guid.NewGuid().ToString("N"),
+                                            Path = "daily",
+                                            UseHttps = false
+                                        });
         }
 
         [Fact]

@@ -8,7 +8,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
-using MySqlBF;
 using Net.Tortevik.Destination.Boxcom;
 using Net.Tortevik.Destination.Core;
 using Net.Tortevik.Destination.Data;
@@ -31,9 +30,7 @@ namespace Back.Tests
         {
             _configuration.Path = _path;
             _configuration.SaveAuthToken(JObject.Parse(RequestToken("authorization_code", "code", SignInCode())));
-            var job = new Job();
-            job.Destinations.Add(_configuration);
-            Program.SaveJob(_jobFile, job);
+            Tools.SaveJob(_jobFile, _configuration);
         }
 
         /// <summary>
@@ -98,9 +95,7 @@ namespace Back.Tests
         public void BackupDeletesTheExpiredBackupsBesideIt()
         {
             _configuration.KeepInfo = new KeepInfo {Enabled = true, Days = 2};
-            var job = new Job();
-            job.Destinations.Add(_configuration);
-            Program.SaveJob(_jobFile, job);
+            Tools.SaveJob(_jobFile, _configuration);
             Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", "x"));
             PutFile("old.sql", 2.5);
             PutFile("recent.sql", 1.5);
@@ -195,9 +190,7 @@ namespace Back.Tests
         [Fact]
         public void WithoutATokenTheConsistencyCheckReportsAuth()
         {
-            var job = new Job();
-            job.Destinations.Add(new BoxcomDestinationConfiguration {Path = _path});
-            Program.SaveJob(_jobFile, job);
+            Tools.SaveJob(_jobFile, new BoxcomDestinationConfiguration {Path = _path});
 
             Assert.Contains("AlertOnly auth: The Box account is not authorized", Tools.Run("text", _jobFile));
         }

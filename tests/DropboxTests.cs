@@ -45,15 +45,13 @@ namespace Back.Tests
         /// </summary>
         private void SaveJob(string token, string secret, bool oauth2, string folder = null)
         {
-            var job = new Job();
-            job.Destinations.Add(new DropboxDestinationConfiguration
-                                     {
-                                         AccessToken = token,
-                                         AccessSecret = secret,
-                                         Auth2Token = oauth2 ? DropboxAuthorization.GetTokenFromOAuth1(DropboxDestinationConnection.GetApi(token, secret)) : null,
-                                         Path = folder ?? _folder
-                                     });
-            Program.SaveJob(_jobFile, job);
+            Tools.SaveJob(_jobFile, new DropboxDestinationConfiguration
+                                        {
+                                            AccessToken = token,
+                                            AccessSecret = secret,
+                                            Auth2Token = oauth2 ? DropboxAuthorization.GetTokenFromOAuth1(DropboxDestinationConnection.GetApi(token, secret)) : null,
+                                            Path = folder ?? _folder
+                                        });
         }
 
         [Fact]

@@ -40,9 +40,7 @@ namespace Back.Tests
             {
                 Thread.Sleep(100);
             }
-            var job = new Job();
-            job.Destinations.Add(_configuration);
-            Program.SaveJob(_jobFile, job);
+            Tools.SaveJob(_jobFile, _configuration);
         }
 
         [Fact]
@@ -148,9 +146,7 @@ namespace Back.Tests
         [Fact]
         public void WithoutATokenTheConsistencyReportsAuth()
         {
-            var job = new Job();
-            job.Destinations.Add(_configuration);
-            Program.SaveJob(_jobFile, job);
+            Tools.SaveJob(_jobFile, _configuration);
 
             Assert.Contains("Error auth: Consistency verification unauthorized.", Tools.Run("text", _jobFile));
         }

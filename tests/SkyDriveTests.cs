@@ -24,9 +24,7 @@ namespace Back.Tests
         public SkyDriveTests()
         {
             _configuration = new SkyDriveDestinationConfiguration {Path = _path};
-            var job = new Job();
-            job.Destinations.Add(_configuration);
-            Program.SaveJob(_jobFile, job);
+            Tools.SaveJob(_jobFile, _configuration);
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using MySqlBF;
+using Net.Tortevik.Destination.Core;
 
 namespace Back.Tests
 {
@@ -25,6 +26,14 @@ namespace Back.Tests
             var output = new StringWriter();
             Program.Run(args, output);
             return output.ToString();
+        }
+
+        /// <summary>Saves the job file with the one destination.</summary>
+        public static void SaveJob(string jobFile, IDestinationConfiguration destination)
+        {
+            var job = new Job();
+            job.Destinations.Add(destination);
+            Program.SaveJob(jobFile, job);
         }
 
         public static string Setting(string name)
