@@ -8,6 +8,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Windows.Forms;
 using Net.Tortevik.Destination.Boxcom;
 using Net.Tortevik.Destination.Core;
 using Net.Tortevik.Destination.Data;
@@ -185,6 +186,21 @@ namespace Back.Tests
             var exception = Assert.Throws<DestinationException>(() => Tools.Run("backup", _jobFile, "1", Tools.LocalFile("db.sql", "x"), "clash"));
             Assert.StartsWith("Box replied with error 409 (item_name_in_use): Item with the same name already exists See http",
                               exception.InnerException.Message);
+        }
+
+        [Fact]
+        public void TheConfigurationControlEditsTheLastConfigurationItIsGiven()
+        {
+            var other = new BoxcomDestinationConfiguration {Path = "other"};
+            other.SaveAuthToken(JObject.Parse(RequestToken("authorization_code", "code", SignInCode())));
+            var control = (IConfigurationControl)_configuration.ConfigurationControl;
+            control.Configuration = _configuration;
+            control.Configuration = other;
+
+            Assert.Equal("other", ((Control)control).Controls.Find("pathTextBox", true).Single().Text);
+            other.Path = "//";
+            control.UpdateConfiguration();
+            Assert.Equal("", other.Path);
         }
 
         [Fact]

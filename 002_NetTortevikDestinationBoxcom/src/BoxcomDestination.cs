@@ -54,7 +54,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                 var userInfo = cfgInfo.IsAuthorized() ? cfgInfo.GetUserInfo() : null;
                 resultText = userInfo != null ? userInfo.Name : string.Empty;
                 if (!string.IsNullOrEmpty(cfg.Path)) {
-                    resultText += string.Format(": {0}", cfg.Path);
+                    resultText += string.Format(resultText.Length > 0 ? ": {0}" : "{0}", cfg.Path);
                 }
             }
 

@@ -202,12 +202,13 @@ namespace Net.Tortevik.Destination.Boxcom
             try
             {
                 var path = ExtractFilePath(remotePath);
-                var boxFolder = string.IsNullOrEmpty(path) ? BackupFolderInfo : DoRemoteFunction(() => Explorer.CreateFolder(BackupFolderInfo, path.Split(PathSeparators)));
+                var boxFolder = string.IsNullOrEmpty(path) ? BackupFolderInfo : DoRemoteFunction(() => Explorer.RequestFolderMini(BackupFolderInfo, path.Split(PathSeparators)));
                 var fileName = ExtractFileName(remotePath);
                 BoxItemMiniInfo boxItem = null;
                 // The file may not be listed right after upload, so the lookup is tried up to 5
-                // times with 200 ms pauses, which waits about 1 second at most.
-                for (int i = 0; i < 5; i++)
+                // times with 200 ms pauses, which waits about 1 second at most; a missing folder
+                // holds no file.
+                for (int i = 0; boxFolder != null && i < 5; i++)
                 {
                     boxItem = Explorer.RequestSubItemMini(boxFolder, "file", fileName);
                     if (boxItem != null)

@@ -37,9 +37,9 @@ namespace Net.Tortevik.Destination.Boxcom.Business
                     break;
                 var totalCount = folderInfo.ItemCollection.TotalCount;
                 totalItemCount = totalCount == null ? 0 : folderInfo.ItemCollection.TotalCount.Value;
-                // A missing total count is treated as 0, which ends the search after the first
-                // page.
-                if (totalItemCount == 0)
+                // Only a folder reported empty ends the search here; a missing total count is
+                // treated as 0, which ends the search after the first page.
+                if (totalCount == 0)
                     break;
                 var items = folderInfo.ItemCollection.Entries;
                 result = items.FirstOrDefault(x => subItemName.Equals(x.Name, StringComparison.CurrentCultureIgnoreCase) && x.Type == subItemType);

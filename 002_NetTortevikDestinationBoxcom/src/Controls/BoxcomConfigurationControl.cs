@@ -91,6 +91,7 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
             // the sign-in view is shown.
             if ( configurationInfo.IsAuthorized() ) {
                 ConfigurationControl = SettingsControl;
+                SettingsControl.Destination = destination;
                 SettingsControl.UpdateViewAsync();
             }
             else {
@@ -115,11 +116,10 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
             if ( !string.IsNullOrEmpty( configuration.Path ) ) {
                 var files = Destination.Files as BoxcomDestinationFiles;
                 // Drops leading, trailing and repeated separators. With separator "/", "/a//b/"
-                // becomes "a/b". A path made only of separators leaves an empty sequence, and
-                // Aggregate without a seed throws on an empty sequence.
+                // becomes "a/b". A path made only of separators becomes empty.
                 var trimmedPath = configuration.Path.Trim( files.PathSeparator );
                 configuration.Path = trimmedPath.Split( files.PathSeparator ).Where( x => !string.IsNullOrEmpty( x ) )
-                    .Aggregate( ( s, s1 ) => s + files.PathSeparator[0] + s1 );
+                    .DefaultIfEmpty( string.Empty ).Aggregate( ( s, s1 ) => s + files.PathSeparator[0] + s1 );
             }
 
             // An empty box clears the split size; otherwise megabytes become bytes, so 2.5 MB
@@ -203,8 +203,7 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
         protected SettingsControl SettingsControl {
             get {
                 if ( _settingsControl == null ) {
-                    // The destination is captured only when the control is first created; a later
-                    // destination is not passed to it.
+                    // InitializeDestinationView passes each later destination to it.
                     var init = new SettingsControl {Destination = Destination as BoxcomDestination};
 
                     init.RequestAuthorization += OnRequestAuthorization;
