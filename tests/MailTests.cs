@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using MySqlBF;
 using MySqlBF.Net;
 using Net.Tortevik.BackupCore.Business;
@@ -97,6 +100,29 @@ namespace Back.Tests
             int code = EMail.TestSmtp("127.0.0.1", port, user, "wrong", false);
             Assert.Equal(535, code);
             Assert.Contains("Incorrect password or account name", EMail.ResolveSmtpError(code));
+        }
+
+        [Fact]
+        public void TestSmtpReportsALoginTheServerRefuses()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        var reader = new StreamReader(client.GetStream());
+                        var writer = new StreamWriter(client.GetStream()) {AutoFlush = true, NewLine = "\r\n"};
+                        writer.WriteLine("220 ready");
+                        reader.ReadLine();
+                        writer.WriteLine("250-ready\r\n250 SIZE");
+                        reader.ReadLine();
+                        writer.WriteLine("503 5.5.1 Authentication not enabled");
+                    }
+                });
+
+            Assert.Equal(503, EMail.TestSmtp("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "backup", "secret", false));
+            listener.Stop();
         }
 
         [Fact]

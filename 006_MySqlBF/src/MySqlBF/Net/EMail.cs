@@ -151,50 +151,52 @@ namespace MySqlBF.Net
         {
             if (ssl)
                 return 0;
-            TcpClient client = new TcpClient();
-            client.Connect(server, port);
-
-            NetworkStream stream = client.GetStream();
-            StreamWriter writer = new StreamWriter(stream);
-            StreamReader reader = new StreamReader(stream);
-            writer.WriteLine("EHLO " + server);
-            writer.Flush();
-
-            string response = reader.ReadLine();
-
-            if (GetCode(response) != 220)
-                return GetCode(response);
-
-            writer.WriteLine("AUTH LOGIN");
-            writer.Flush();
-
-            DateTime start = DateTime.Now;
-            while (GetCode(response = reader.ReadLine()) != 334)
+            using (TcpClient client = new TcpClient())
             {
-                if (DateTime.Now.Subtract(start).TotalSeconds > 5)
-                    return 0;
+                client.Connect(server, port);
+
+                NetworkStream stream = client.GetStream();
+                StreamWriter writer = new StreamWriter(stream);
+                StreamReader reader = new StreamReader(stream);
+                writer.WriteLine("EHLO " + server);
+                writer.Flush();
+
+                string response = reader.ReadLine();
+
+                if (GetCode(response) != 220)
+                    return GetCode(response);
+
+                writer.WriteLine("AUTH LOGIN");
+                writer.Flush();
+
+                DateTime start = DateTime.Now;
+                while (GetCode(response = reader.ReadLine()) == 250)
+                {
+                    if (DateTime.Now.Subtract(start).TotalSeconds > 5)
+                        break;
+                }
+                if (GetCode(response) != 334)
+                    return GetCode(response);
+
+                writer.WriteLine(Convert.ToBase64String(Encoding.GetEncoding(1251).GetBytes(username)));
+                writer.Flush();
+                response = reader.ReadLine();
+                if (GetCode(response) != 334)
+                    return GetCode(response);
+
+                writer.WriteLine(Convert.ToBase64String(Encoding.GetEncoding(1251).GetBytes(password)));
+                writer.Flush();
+                response = reader.ReadLine();
+                if (GetCode(response) != 235)
+                    return GetCode(response);
+
+                return 0;
             }
-            if (GetCode(response) != 334)
-                return GetCode(response);
-
-            writer.WriteLine(Convert.ToBase64String(Encoding.GetEncoding(1251).GetBytes(username)));
-            writer.Flush();
-            response = reader.ReadLine();
-            if (GetCode(response) != 334)
-                return GetCode(response);
-
-            writer.WriteLine(Convert.ToBase64String(Encoding.GetEncoding(1251).GetBytes(password)));
-            writer.Flush();
-            response = reader.ReadLine();
-            if (GetCode(response) != 235)
-                return GetCode(response);
-
-            return 0;
         }
 
         private static int GetCode(string response)
         {
-            var t = response.Split(' ', '-')[0];
+            var t = (response ?? string.Empty).Split(' ', '-')[0];
             int i;
             if (Int32.TryParse(t, out i))
             {
