@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using System.Xml;
+using System.Xml.Serialization;
 using MySqlBF;
 using MySqlBF.Net;
 using Net.Tortevik.BackupCore.Business;
@@ -72,6 +75,37 @@ namespace Back.Tests
             Assert.Contains("SmtpPassword=\"SBFCode:", text);
             Assert.DoesNotContain("p@ss word", text);
             Assert.Equal("p@ss word", Program.LoadJob(jobFile).Smtp.SmtpPassword);
+        }
+
+        [Fact]
+        public void EncryptedPasswordWrittenAsAnElementIsDecrypted()
+        {
+            string text = File.ReadAllText(SaveSmtpJob("p@ss word", "admin@example.test"));
+            int start = text.IndexOf("SBFCode:");
+            string jobFile = Tools.TempFile("element.xml");
+            File.WriteAllText(jobFile, "<Job xmlns:tortevik=\"" + XdSerializer.TortevikSpace + "\" tortevik:version=\"1\"><Smtp><SmtpPassword>" +
+                                       text.Substring(start, text.IndexOf('"', start) - start) + "</SmtpPassword></Smtp></Job>");
+
+            Assert.Equal("p@ss word", Program.LoadJob(jobFile).Smtp.SmtpPassword);
+        }
+
+        public class Prices
+        {
+            [XmlArray("Prices"), XmlArrayItem("Price", typeof (decimal))]
+            public List<decimal> Items { get; set; }
+        }
+
+        [Fact]
+        public void AnArrayOfValuesIsWrittenAndReadBack()
+        {
+            var file = new StringWriter();
+            using (XmlWriter writer = XmlWriter.Create(file))
+            {
+                new XdSerializer().WriteXml(writer, new Prices {Items = new List<decimal> {1.5m, 2m}});
+            }
+
+            Prices prices = new XdSerializer().ReadXml<Prices>(XmlReader.Create(new StringReader(file.ToString())));
+            Assert.Equal(new[] {1.5m, 2m}, prices.Items);
         }
 
         [Theory]

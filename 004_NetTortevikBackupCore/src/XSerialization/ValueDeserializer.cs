@@ -46,7 +46,7 @@ namespace Net.Tortevik.BackupCore.XSerialization
                     {
                         result = constructor.Invoke(new object[] {value});
                     }
-                    else if (type.GetGenericTypeDefinition() == typeof(Nullable<>))
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Nullable<>))
                     {
                         var ctors = type.GetConstructors();
                         var genericType = type.GetGenericArguments()[0];

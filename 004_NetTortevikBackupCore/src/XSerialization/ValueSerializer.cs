@@ -14,7 +14,7 @@ namespace Net.Tortevik.BackupCore.XSerialization
             {
                 stringValue = ((DateTime) value).ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
             }
-            else if (objectType.IsPrimitive)
+            else if (objectType.IsPrimitive && !(value is char))
             {
                 stringValue = value.ToString().ToLower();
             }

@@ -59,7 +59,8 @@ namespace Net.Tortevik.BackupCore.XSerialization
                                                              }
                                                        : objectStack[reader.Depth - 1];
 
-                        ReaderObjectProxy obj = reader.Depth == 0 ? parent : CreateObjectAsProperty(parent, reader);
+                        ReaderObjectProxy obj = reader.Depth == 0 ? parent : CreateObjectAsProperty(parent, reader) ??
+                                                new ReaderObjectProxy {Data = new object(), Name = reader.Name, Parent = parent};
 
                         for (int i = 0; i < reader.AttributeCount; i++)
                         {
@@ -105,13 +106,7 @@ namespace Net.Tortevik.BackupCore.XSerialization
                         }
                         else
                         {
-                            PropertyInfo property = FindPropertyByName(current.Parent.Data, current.Name);
-                            if (property != null)
-                            {
-                                Type type = GetPropertyType(property);
-                                object value = ValueDeserializer.DeserializeValue(reader.Value, type);
-                                property.SetValue(current.Parent.Data, value, null);
-                            }
+                            SetSimpleValue(current.Parent.Data, current.Name, reader.Value);
                         }
                         break;
 
@@ -135,7 +130,7 @@ namespace Net.Tortevik.BackupCore.XSerialization
                 {
                     obj = new ReaderObjectProxy {IsArrayItem = true, Parent = rootObj, Name = name};
                     Type type = Serializer.RaiseGetArrayItemType() ?? rootObj.ItemsType;
-                    if (type != typeof (string) && !type.IsEnum)
+                    if (type != typeof (string) && !type.IsEnum && !type.IsValueType)
                     {
                         object child = Activator.CreateInstance(type);
 

@@ -22,7 +22,7 @@ namespace Net.Tortevik.BackupCore.XSerialization
             writer.WriteStartDocument();
 
             writer.WriteStartElement(typeof (T).Name);
-            if (Comparer<T>.Default.Compare(obj, default(T)) != 0)
+            if (obj != null)
             {
                 writer.WriteAttributeString("xmlns", XdSerializer.XsiNamespace, null, XdSerializer.XsiSpace);
                 writer.WriteAttributeString("xmlns", XdSerializer.XsdNamespace, null, XdSerializer.XsdSpace);
@@ -153,11 +153,12 @@ namespace Net.Tortevik.BackupCore.XSerialization
 
                                     foreach (object o in value)
                                     {
+                                        if (o == null) continue;
                                         writer.WriteStartElement(xmlAttributeItems.ElementName);
                                         serializer.RaiseWriteArrayItemObj(o);
 
                                         Type type = o.GetType();
-                                        if (o is string || type.IsPrimitive || type.IsEnum)
+                                        if (o is string || type.IsPrimitive || type.IsEnum || type.IsValueType)
                                         {
                                             writer.WriteValue(ValueSerializer.SerializeValue(o));
                                         }
