@@ -81,6 +81,7 @@ namespace Back.Tests
             Assert.Contains("Deleted Google Drive:nested/deep/old.sql", output);
             Assert.Equal(new[] {"db.sql", "db2.sql", "recent.sql"}, Tools.ListedNames(_jobFile, "nested/deep", "*").OrderBy(x => x));
             Assert.Empty(Tools.ListedNames(_jobFile, "", "*"));
+            Assert.Empty(Tools.ListedNames(_jobFile, "nested/missing", "*"));
         }
 
         [Fact]

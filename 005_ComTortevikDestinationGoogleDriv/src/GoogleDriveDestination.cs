@@ -23,6 +23,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
         private string _text;
         private string _errorText;
+        private BackgroundWorker _textWorker;
 
         public GoogleDriveDestination()
         {
@@ -126,6 +127,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             else
             {
                 text = LocalStrings.GoogleDriveDestinationNotSet;
+                ErrorText = string.Empty;
             }
             return text;
         }
@@ -134,12 +136,13 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
         /// <summary>
         /// Refreshes Text without blocking the caller; IsBusy stays true until the completion
-        /// handler runs.
+        /// handler of the latest worker runs, and only that worker sets Text.
         /// </summary>
         private void UpdateTextAsync()
         {
             IsBusy = true;
             var worker = new BackgroundWorker {WorkerSupportsCancellation = true};
+            _textWorker = worker;
             worker.DoWork += (sender, args) =>
                 {
                     try
@@ -155,6 +158,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 };
             worker.RunWorkerCompleted += (sender, args) =>
                 {
+                    if (worker != _textWorker) return;
                     // RunWorkerCompleted runs on the thread that started the worker when it has a
                     // synchronization context, so Text and ErrorText are set there.
                     var exception = args.Result as Exception;
@@ -165,9 +169,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                     }
                     else
                     {
-                        // On success ErrorText is cleared here even when EvaluateText set it, so a
-                        // stored lookup error appears only in Text and the consistency list.
-                        ErrorText = string.Empty;
+                        // ErrorText stays as EvaluateText set it.
                         var text = args.Result as string;
                         Text = text;
                     }

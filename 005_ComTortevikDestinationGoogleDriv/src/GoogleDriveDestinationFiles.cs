@@ -279,9 +279,10 @@ namespace Com.Tortevik.Destination.GoogleDrive
             }
 
             var fileCache = FileCache;
-            if (fileCache.ContainsKey(path))
+            var cacheKey = $"{startFolder?.Id}/{path}";
+            if (fileCache.ContainsKey(cacheKey))
             {
-                var result = fileCache[path];
+                var result = fileCache[cacheKey];
                 if (config.TraceLog) Destination.Logger.LogDebug($"{Destination.Name} \tReturn from cache: {result.Title}");
                 return result;
             }
@@ -338,10 +339,11 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 throw exc;
             }
 
-            // Cache keys are the raw path strings, relative to whatever start folder was passed.
-            // "a/b" and "a\\b" are cached as separate entries, and a cached folder that is later
-            // deleted on the Drive side is still returned.
-            fileCache[path] = folder;
+            // Cache keys are the start folder's id and the raw path string, so the same path under
+            // the root and under the backup folder stay apart. "a/b" and "a\\b" are cached as
+            // separate entries, and a cached folder that is later deleted on the Drive side is
+            // still returned.
+            fileCache[cacheKey] = folder;
             if (config.TraceLog) Destination.Logger.LogDebug($"{Destination.Name} \tReturn: {folder.Title}");
             return folder;
         }
@@ -367,9 +369,10 @@ namespace Com.Tortevik.Destination.GoogleDrive
             }
 
             var fileCache = FileCache;
-            if (fileCache.ContainsKey(path))
+            var cacheKey = $"{startFolder?.Id}/{path}";
+            if (fileCache.ContainsKey(cacheKey))
             {
-                var result = fileCache[path];
+                var result = fileCache[cacheKey];
                 if (config.TraceLog) Destination.Logger.LogDebug($"{Destination.Name} \tReturn from cache: {result.Title}");
                 return result;
             }
@@ -399,7 +402,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             // call.
             if (folder != null)
             {
-                fileCache[path] = folder;
+                fileCache[cacheKey] = folder;
                 if (config.TraceLog) Destination.Logger.LogDebug($"{Destination.Name} \tReturn: {folder.Title}");
             }
             else
@@ -677,6 +680,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             var result = new List<IRemoteFileInfo>();
 
             var folder = GdGetFolderByPath(startFolder, path);
+            if (folder == null) return result;
             var driveService = GetDriveService();
             var requestForList = driveService.Files.List();
 

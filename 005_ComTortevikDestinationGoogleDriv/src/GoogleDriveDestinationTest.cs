@@ -32,9 +32,10 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 connection.IsActive = true;
             }
 
+            FileInfo testFile = null;
             try
             {
-                FileInfo testFile = GetTemporaryLocalFile();
+                testFile = GetTemporaryLocalFile();
                 // Invariant culture keeps the file content independent of the user's locale.
                 File.WriteAllText(testFile.FullName, DateTime.Now.ToString(CultureInfo.InvariantCulture));
 
@@ -60,6 +61,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 {
                     connection.IsActive = false;
                 }
+                testFile?.Delete();
             }
         }
 
