@@ -170,7 +170,8 @@ namespace MySqlBF.Net
                 writer.Flush();
 
                 DateTime start = DateTime.Now;
-                while (GetCode(response = reader.ReadLine()) == 250)
+                // skips the rest of the greeting and the EHLO reply: their lines are 2xx
+                while (GetCode(response = reader.ReadLine()) / 100 == 2)
                 {
                     if (DateTime.Now.Subtract(start).TotalSeconds > 5)
                         break;
