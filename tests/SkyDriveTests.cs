@@ -128,6 +128,18 @@ namespace Back.Tests
         }
     
         [Fact]
+        public void AnOpenLiveConnectionKeepsTheTokenItOpenedWith()
+        {
+            SignIn(OneDriveApiType.Live);
+            IBackupDestination destination = Program.LoadJob(_jobFile).Destinations[0].CreateDestination();
+            IDestinationFiles files = destination.Files;
+            destination.Connection.IsActive = true;
+            _configuration.ConfigurationInfo.SaveExternalCommonData("Info.AccessToken", "forged");
+
+            Assert.Empty(files.Search("", "*"));
+        }
+
+        [Fact]
         public void GraphTokenNeverIssuedFailsTheSearch()
         {
             SignIn(OneDriveApiType.Graph);

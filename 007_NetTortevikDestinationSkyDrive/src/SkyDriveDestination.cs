@@ -102,9 +102,11 @@ namespace Net.Tortevik.Destination.SkyDrive
 
         private void UpdateTextAsync()
         {
-            // IsBusy stays true until RunWorkerCompleted, on both the success and the error path.
+            // IsBusy stays true until the latest worker's RunWorkerCompleted, on both the success and
+            // the error path; only that worker sets the text.
             IsBusy = true;
             var worker = new BackgroundWorker {WorkerSupportsCancellation = true};
+            _textWorker = worker;
             worker.DoWork += (sender, args) =>
                                  {
                                      try
@@ -121,6 +123,7 @@ namespace Net.Tortevik.Destination.SkyDrive
                                  };
             worker.RunWorkerCompleted += (sender, args) =>
                                              {
+                                                 if (worker != _textWorker) return;
                                                  // RunWorkerCompleted is raised on the thread that
                                                  // started the worker when that thread has a
                                                  // synchronization context (the UI thread in Windows
@@ -277,5 +280,7 @@ namespace Net.Tortevik.Destination.SkyDrive
         private string _text;
 
         private string _errorText;
+
+        private BackgroundWorker _textWorker;
     }
 }

@@ -29,7 +29,7 @@ namespace Net.Tortevik.Destination.SkyDrive
             try
             {
                 // A token already held means the connection is open; nothing is reloaded.
-                var authInfo = GetAuthInfo();
+                var authInfo = _authInfo;
                 if (authInfo == null)
                 {
                     var configuration = Destination.Configuration as SkyDriveDestinationConfiguration;

@@ -50,6 +50,7 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
                     };
                     worker.RunWorkerAsync( workerArg );
                 }
+                authForm.Dispose();
             }
             catch( Exception e ) {
                 MessageBox.Show( ExceptionTool.GetFullMessage( e ),

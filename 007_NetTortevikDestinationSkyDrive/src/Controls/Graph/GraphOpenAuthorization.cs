@@ -72,6 +72,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Controls.Graph
                     // the thread that called DoAuthorization.
                     worker.RunWorkerAsync(workArgument);
                 }
+                form.Dispose();
             }
             catch (Exception ex)
             {
