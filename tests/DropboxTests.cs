@@ -3,9 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Windows.Forms;
 using MySqlBF;
 using Net.Tortevik.Destination.Core;
 using Net.Tortevik.Destination.Dropbox;
+using Net.Tortevik.Destination.Dropbox.Controls;
 using Spring.Social.Dropbox.Api;
 using Spring.Social.OAuth1;
 using Xunit;
@@ -154,9 +156,22 @@ namespace Back.Tests
 
             var error = Assert.Throws<DestinationException>(() => destination.Files.UploadFile(localFile, "growing.sql"));
 
-            Assert.Equal(512, error.Code);
+            Assert.Equal(5009, error.Code);
             Assert.Equal("The size of the remote file \"growing.sql\" differs from that of the local file \"growing.sql\".",
-                         error.InnerException.Message);
+                         error.Message);
+        }
+
+        [Fact]
+        public void TheConfigurationControlShowsTheProfileOfTheLastConfigurationItIsGiven()
+        {
+            var first = new DropboxDestinationConfiguration {AccessToken = _accessToken.Value, AccessSecret = _accessToken.Secret};
+            var other = new DropboxDestinationConfiguration {AccessToken = _accessToken.Value, AccessSecret = _accessToken.Secret};
+            var control = (IConfigurationControl)first.ConfigurationControl;
+            control.Configuration = first;
+            control.Configuration = other;
+
+            var profile = (ProfileControl)((Control)control).Controls.Find("ProfileControl", true).Single();
+            Assert.Same(other, profile.Destination.Configuration);
         }
 
         [Fact]

@@ -69,14 +69,18 @@ namespace Net.Tortevik.Destination.Dropbox {
       var dbDestination = destination as DropboxDestination;
       InitializeDestinationView(dbDestination);
 
-      // The sign-in controls are created lazily, so only instances that already exist are
-      // refreshed.
+      // The sign-in and profile controls are created lazily, so only instances that already exist
+      // are refreshed.
       if (_authorizeControl != null) {
         _authorizeControl.UpdateData();
       }
 
       if (_waitingAuthorizationControl != null) {
         _waitingAuthorizationControl.UpdateData();
+      }
+
+      if (_profileControl != null) {
+        _profileControl.Destination = dbDestination;
       }
     }
 

@@ -90,14 +90,19 @@ namespace Net.Tortevik.Destination.Dropbox
             }
             set
             {
-                if (_userProfile != value)
+                // Under the getter's lock, so a fetch still running with the old credentials
+                // cannot store their profile after it is reset.
+                lock (_syncRoot)
                 {
-                    _userProfile = value;
+                    if (_userProfile != value)
+                    {
+                        _userProfile = value;
 
-                    // IsProfileUpdated tracks whether a profile is cached, so CopyTo can pass it
-                    // on without a second fetch.
-                    IsProfileUpdated = _userProfile != null;
-                    RaisePropertyChanged("UserProfile");
+                        // IsProfileUpdated tracks whether a profile is cached, so CopyTo can pass it
+                        // on without a second fetch.
+                        IsProfileUpdated = _userProfile != null;
+                        RaisePropertyChanged("UserProfile");
+                    }
                 }
             }
         }

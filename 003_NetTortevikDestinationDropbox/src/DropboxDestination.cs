@@ -12,6 +12,7 @@ namespace Net.Tortevik.Destination.Dropbox
     public sealed class DropboxDestination : BackupDestinationBase
     {
         private string _text;
+        private BackgroundWorker _textWorker;
         internal IConsistencyMessage TextErrorMessage;
 
 	    public DropboxDestination()
@@ -92,13 +93,14 @@ namespace Net.Tortevik.Destination.Dropbox
         /// <summary>
         /// Shows a progress text at once and fills the real text on completion; RunWorkerCompleted
         /// runs on the caller's synchronization context, so UI-bound properties are set on the UI
-        /// thread when started from it.
+        /// thread when started from it. Only the latest worker sets the text and clears IsBusy.
         /// </summary>
         private void UpdateTextAsync()
         {
             IsBusy = true;
 
             var worker = new BackgroundWorker {WorkerSupportsCancellation = true};
+            _textWorker = worker;
 
             worker.DoWork += ((sender, args) =>
             {
@@ -115,6 +117,7 @@ namespace Net.Tortevik.Destination.Dropbox
             });
             worker.RunWorkerCompleted += ((sender, args) =>
             {
+                if (worker != _textWorker) return;
                 var error = args.Result as Exception;
                 if (error != null) // error
                 {

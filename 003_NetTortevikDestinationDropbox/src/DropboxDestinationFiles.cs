@@ -368,6 +368,7 @@ namespace Net.Tortevik.Destination.Dropbox
             catch (Exception ex)
             {
                 log.ErrorException(string.Format("{0}. Exception", "DoUploadFile"), ex);
+                if (ex is DestinationException) throw;
 
                 if (DateTime.UtcNow >= ServiceConnection.Api1ClosedAt)
                 {

@@ -39,7 +39,7 @@ namespace Net.Tortevik.Destination.Dropbox.Business
             var method = "{version}/oauth2/authorize".Replace("{version}", 1.ToString(CultureInfo.InvariantCulture));
             var uri = new UriBuilder($"https://api.dropbox.com/{method}")
             {
-                Query = $"response_type={GetResponseTypeString(responseType)}&client_id={AppData.GetAppKey()}&redirect_uri={AppData.GetRedirectUri()}&state={state}",
+                Query = $"response_type={GetResponseTypeString(responseType)}&client_id={AppData.GetAppKey()}&redirect_uri={Uri.EscapeDataString(AppData.GetRedirectUri())}&state={Uri.EscapeDataString(state)}",
             };
             return uri.Uri;
         }

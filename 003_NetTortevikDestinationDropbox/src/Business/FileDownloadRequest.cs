@@ -182,13 +182,14 @@ namespace Net.Tortevik.Destination.Dropbox.Business
             Exception error = null;
             // RestSharp calls this writer with the raw response stream, so the body goes straight
             // to disk in BufferLength pieces instead of being held in memory.
-            irequest.ResponseWriter = stream =>
+            irequest.AdvancedResponseWriter = (stream, httpResponse) =>
                 {
+                    if (httpResponse.StatusCode != HttpStatusCode.OK) return;
                     using (var reader = new BinaryReader(stream))
                     {
                         var buffer = new byte[BufferLength];
-                        // File.Create truncates an existing local file, so an aborted or failed
-                        // download leaves a partial file behind.
+                        // File.Create truncates an existing local file, so an aborted download
+                        // leaves a partial file behind.
                         using (var writer = File.Create(LocalPath))
                         {
                             long n = 0;
@@ -270,16 +271,15 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                 };
 
             var iresponse = iclient.Execute(irequest);
-            // The status is checked after the writer has run, so a failed request can still have
-            // created or truncated the local file.
+            // The writer leaves the local file alone unless the status is OK; a failed status is
+            // reported here.
             if (iresponse.StatusCode != HttpStatusCode.OK)
             {
                 var error2 = string.Format
                 (
                     LocalStrings.FileDownloadErrorMessage,
-                    RemotePath,
                     iresponse.StatusCode,
-                    iresponse.StatusDescription,
+                    RemotePath,
                     string.IsNullOrEmpty(iresponse.ErrorMessage) ? LocalStrings.EmptyMessageText : iresponse.ErrorMessage
                 );
                 throw new InvalidOperationException(error2);

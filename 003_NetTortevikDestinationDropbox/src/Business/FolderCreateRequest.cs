@@ -117,9 +117,8 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                 var serror = string.Format
                 (
                     LocalStrings.FolderCreateErrorMessage,
-                    RemotePath,
                     response.StatusCode,
-                    response.StatusDescription,
+                    RemotePath,
                     string.IsNullOrEmpty(response.ErrorMessage) ? LocalStrings.EmptyMessageText : response.ErrorMessage
                 );
                 error = new InvalidOperationException(serror);

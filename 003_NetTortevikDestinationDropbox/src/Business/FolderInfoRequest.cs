@@ -105,12 +105,11 @@ namespace Net.Tortevik.Destination.Dropbox.Business
 			    response.StatusCode != HttpStatusCode.NotModified &&
 			    response.StatusCode != HttpStatusCode.NotFound)
 			{
-				// The format expects the path, then the status code, then its description, then
-				// the message, with the localized unknown text when the message is empty.
+				// The format expects the status code, then the path, then the message, with the
+				// localized unknown text when the message is empty.
 				var errorMessage = string.Format(Resources.LocalStrings.FolderGetMetadataErrorMessage
-					, RemotePath
 					, response.StatusCode
-					, response.StatusDescription
+					, RemotePath
 					, string.IsNullOrEmpty(response.ErrorMessage) ? Resources.LocalStrings.EmptyMessageText : response.ErrorMessage);
 				error = new InvalidOperationException(errorMessage);
 			}
