@@ -10,6 +10,7 @@ namespace Net.Tortevik.Destination.Boxcom {
     public class BoxcomDestination : BackupDestinationBase {
         private string _text;
         private String _errorText;
+        private BackgroundWorker _textWorker;
 
         public BoxcomDestination() {
             InitializeInstance(this);
@@ -63,12 +64,14 @@ namespace Net.Tortevik.Destination.Boxcom {
 
         /// <summary>
         /// Runs EvaluateText off the UI thread because it can reach the remote service; IsBusy
-        /// stays true until the completion handler runs.
+        /// stays true until the completion handler of the latest worker runs, and only that
+        /// worker sets the text.
         /// </summary>
         private void UpdateTextAsync() {
             IsBusy = true;
 
             var bw = new BackgroundWorker {WorkerSupportsCancellation = true};
+            _textWorker = bw;
             bw.DoWork += (sender, args) => {
                              try {
                                  args.Result = EvaluateText();
@@ -79,6 +82,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                              }
                          };
             bw.RunWorkerCompleted += (sender, args) => {
+                                          if (bw != _textWorker) return;
                                           var ex = args.Result as Exception;
                                           if (ex != null) {
                                               // On failure the status shows a hint, and the full

@@ -71,11 +71,12 @@ namespace Net.Tortevik.Destination.SkyDrive.Graph {
 
     /// <summary>
     /// EvaluateText may call the remote service, so it runs on a worker thread; the completed
-    /// handler sets Text and the error state.
+    /// handler of the latest worker sets Text and the error state.
     /// </summary>
     private void UpdateTextAsync() {
       IsBusy = true;
       var worker = new BackgroundWorker { WorkerSupportsCancellation = true };
+      _textWorker = worker;
       worker.DoWork += (sender, args) => {
         try {
           args.Result = EvaluateText();
@@ -86,6 +87,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Graph {
         }
       };
       worker.RunWorkerCompleted += (sender, args) => {
+        if (worker != _textWorker) return;
         var error = args.Result as Exception;
         if (error != null) {
           Text = Resources.LocalStrings.ErrorHint;
@@ -200,6 +202,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Graph {
 
     private string _text;
     private string _errorText;
+    private BackgroundWorker _textWorker;
 
   }
 
