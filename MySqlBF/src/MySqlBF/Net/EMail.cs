@@ -30,14 +30,14 @@ namespace MySqlBF.Net
 
         public static Regex RxMail = new Regex(@"^(([a-zA-Z0-9_'+*$%\^&!\.\-])+\@(([a-zA-Z0-9\-])+\.)+([a-zA-Z0-9:]{2,4})+\s*,{1}\s*)*([a-zA-Z0-9_'+*$%\^&!\.\-])+\@(([a-zA-Z0-9\-])+\.)+([a-zA-Z0-9:]{2,4})+$");
 
-        public static void SendEmail(ISmtpInfo smtp, string subject, string body, bool zero, Settings settings, string userId)
+        public static void SendEmail(ISmtpInfo smtp, string subject, string body, bool sendThroughMailService, Settings settings, string userId)
         {
             if (smtp == null)
             {
                 throw new ArgumentNullException("smtp", "smtp argument cannot be null");
             }
             smtp.AddressTo = smtp.AddressTo.Trim(',');
-            if (zero)
+            if (sendThroughMailService)
             {
                 var data = LicenseData.GetLicenseData(settings);
                 var key = data.LicenseKey;
@@ -95,11 +95,11 @@ namespace MySqlBF.Net
                     }
                     catch (SmtpException e)
                     {
-                        SmtpRejectedRecipient[] rr = e.GetRejectedRecipients();
-                        if (rr != null && rr.Length > 0)
+                        SmtpRejectedRecipient[] rejectedRecipients = e.GetRejectedRecipients();
+                        if (rejectedRecipients != null && rejectedRecipients.Length > 0)
                         {
                             throw new InvalidOperationException("The recipient(s) was rejected: " + string.Join(", ",
-                                rr.Select(x => x.Error == null 
+                                rejectedRecipients.Select(x => x.Error == null 
                                     ? x.Address
                                     : string.Format("{0}: {1}", x.Address, x.Error.Message))
                                     .Take(3).ToArray()));
@@ -197,11 +197,11 @@ namespace MySqlBF.Net
 
         private static int GetCode(string response)
         {
-            var t = (response ?? string.Empty).Split(' ', '-')[0];
-            int i;
-            if (Int32.TryParse(t, out i))
+            var codeText = (response ?? string.Empty).Split(' ', '-')[0];
+            int code;
+            if (Int32.TryParse(codeText, out code))
             {
-                return i;
+                return code;
             }
             return -1;
         }
