@@ -158,7 +158,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 
 			// The buffer is 4 MiB (4 * 1024 * 1024 = 4194304 bytes) and is reused for each block;
 			// every block except the last is this full size.
-			var blockSize = new byte[4194304];
+			var buffer = new byte[4194304];
 			var blockIdList = new List<string>();
 
 			logger.Trace("DoUploadFile. Opening local file to read... LocalFile: \"{0}\"", localFile.FullName);
@@ -167,7 +167,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 				var bytesRead = 0;
 				var blockCounter = 1L;
 
-				while ((bytesRead = stream.Read(blockSize, 0, blockSize.Length)) > 0)
+				while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) > 0)
 				{
 					logger.Trace("DoUploadFile. Readed \"{0}\" bytes from \"{1}\" file.", bytesRead, localFile.FullName);
 
@@ -183,7 +183,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 							logger.Trace("DoUploadFile. Putting a block... BlockId: \"{0}\"", blockId);
 							// The stream covers only the first bytesRead bytes, so a short final
 							// block does not send stale data left from the previous read.
-							blob.PutBlock(blockId, new MemoryStream(blockSize, 0, bytesRead), null);
+							blob.PutBlock(blockId, new MemoryStream(buffer, 0, bytesRead), null);
 
 							logger.Trace("DoUploadFile. Adding the block id into result list... BlockId: \"{0}\"", blockId);
 							blockIdList.Add(blockId);
