@@ -60,13 +60,13 @@ namespace Net.Tortevik.Destination.AzureStorage
         /// Shared by both constructors so that every instance starts with the same defaults before
         /// any id or serialized values are applied.
         /// </summary>
-        private static void InitializeInstance(AzureStorageConfiguration value)
+        private static void InitializeInstance(AzureStorageConfiguration configuration)
         {
-            value._accountName = string.Empty;
-            value._accessKey = string.Empty;
+            configuration._accountName = string.Empty;
+            configuration._accessKey = string.Empty;
             // A secure connection is the default. A stored UseHttps attribute replaces it on
             // deserialization.
-            value._useHttps = true;
+            configuration._useHttps = true;
         }
         #endregion
         #region Public members

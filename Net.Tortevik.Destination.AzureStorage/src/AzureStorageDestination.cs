@@ -33,10 +33,10 @@ namespace Net.Tortevik.Destination.AzureStorage
 		/// <summary>
 		/// Initializes a class instance.
 		/// </summary>
-		/// <param name="value"></param>
-		private static void InitializeInstance(AzureStorageDestination value)
+		/// <param name="destination"></param>
+		private static void InitializeInstance(AzureStorageDestination destination)
 		{
-			value.Name = "Azure Storage";
+			destination.Name = "Azure Storage";
 		}
 
 		#endregion
