@@ -167,30 +167,26 @@ namespace Net.Tortevik.Destination.AzureStorage
         /// <see cref="DestinationConfigurationBase.DoCreateConfigurationInfo"/>
         protected override IConfigurationInfo<IDestinationConfiguration> DoCreateConfigurationInfo()
         {
-            var result = new AzureStorageConfigurationInfo(this);
-            return result;
+            return new AzureStorageConfigurationInfo(this);
         }
         /// <see cref="DestinationConfigurationBase.DoCreateDestination"/>
         protected override IBackupDestination DoCreateDestination()
         {
             // The new destination is handed this configuration instance itself.
-            var result = new AzureStorageDestination
+            return new AzureStorageDestination
                              {Configuration = this };
-            return result;
         }
         /// <see cref="DestinationConfigurationBase.CreateConfigurationControl"/>
         protected override System.Windows.Forms.Control CreateConfigurationControl()
         {
-            var result = new AzureStorageConfigurationControl();
-            return result;
+            return new AzureStorageConfigurationControl();
         }
         /// <see cref="DestinationConfigurationBase.CreateClone"/>
         protected override DestinationConfigurationBase CreateClone()
         {
             // The clone keeps the same DestinationId, so both instances refer to the same
             // destination.
-            var result = new AzureStorageConfiguration(DestinationId);
-            return result;
+            return new AzureStorageConfiguration(DestinationId);
         }
         /// <see cref="DestinationConfigurationBase.CopyTo"/>
         public override void CopyTo(IDestinationConfiguration configuration)

@@ -91,8 +91,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 			var account = string.IsNullOrEmpty(blobUri)
 				? new CloudStorageAccount(credentials, configuration.UseHttps)
 				: new CloudStorageAccount(credentials, new Uri(blobUri), null, null, null);
-			var blobClient = account.CreateCloudBlobClient();
-			return blobClient;
+			return account.CreateCloudBlobClient();
 		}
 
 		#endregion

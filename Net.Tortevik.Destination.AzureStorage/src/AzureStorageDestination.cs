@@ -75,12 +75,11 @@ namespace Net.Tortevik.Destination.AzureStorage
 				// Before account name and key are both set the placeholder message is shown; after
 				// that it shows the container name, plus the path when one is given, e.g. "Azure
 				// Storage: backups: daily".
-				string text = configuration.ConfigurationInfo.IsSet
+				return configuration.ConfigurationInfo.IsSet
 					? string.IsNullOrEmpty(configuration.Path)
 						? string.Format("Azure Storage: {0}", configuration.ContainerName)
 						: string.Format("Azure Storage: {0}: {1}", configuration.ContainerName, configuration.Path)
 						: LocalStrings.ConfigurationNotSetMessage;
-				return text;
 			}
 			return string.Empty;
 		}
@@ -100,8 +99,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 		/// <returns>Destination connection object.</returns>
 		protected override IDestinationConnection CreateConnection()
 		{
-			var connection = new AzureStorageConnection(this);
-			return connection;
+			return new AzureStorageConnection(this);
 		}
 
 		/// <summary>
@@ -110,8 +108,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 		/// <returns>Destination consistency checking oject.</returns>
 		protected override IDestinationConsistency CreateConsistency()
 		{
-			var consistency = new AzureStorageConsistency(this);
-			return consistency;
+			return new AzureStorageConsistency(this);
 		}
 
 		/// <summary>
@@ -120,8 +117,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 		/// <returns>Destination files operations object.</returns>
 		protected override IDestinationFiles CreateDestinationFiles()
 		{
-			var files = new AzureStorageFiles(this);
-			return files;
+			return new AzureStorageFiles(this);
 		}
 
 		/// <summary>
@@ -130,8 +126,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 		/// <returns>Destination test object.</returns>
 		protected override IDestinationTest CreateTest()
 		{
-			var test = new AzureStorageTest(this);
-			return test;
+			return new AzureStorageTest(this);
 		}
 
 		/// <summary>

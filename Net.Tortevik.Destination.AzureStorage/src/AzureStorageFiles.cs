@@ -336,7 +336,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 		/// <returns>The remote file info.</returns>
 		private IRemoteFileInfo BlobToRemoteFileInfo(ICloudBlob blob)
 		{
-			var fileInfo = new DefaultRemoteFileInfo
+			return new DefaultRemoteFileInfo
 			{
 				Type = FileType.File,
 				Name = ExtractFileName(blob.Name),
@@ -347,7 +347,6 @@ namespace Net.Tortevik.Destination.AzureStorage
 					UpdatedDateTime = blob.Properties.LastModified.HasValue ? blob.Properties.LastModified.Value.LocalDateTime : DateTime.MinValue
 				}
 			};
-			return fileInfo;
 		}
 
 		/// <summary>
@@ -392,8 +391,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 
 		public override string GetDestinationTextToLog(string destinationText)
 		{
-			var text = string.Format("{0}:{1}", Destination.Name, destinationText);
-			return text;
+			return string.Format("{0}:{1}", Destination.Name, destinationText);
 		}
 		#endregion
 
