@@ -28,7 +28,7 @@ namespace Net.Tortevik.Destination.SkyDrive
         /// Refresh margin of 15 minutes. A token counts as due for refresh once it has less than
         /// this left, so it is renewed before it can expire during an upload.
         /// </summary>
-        public static readonly TimeSpan RefreshTokeTimeAlert = new TimeSpan(0, 0, 15, 0);
+        public static readonly TimeSpan RefreshTokenTimeAlert = new TimeSpan(0, 0, 15, 0);
 
         /// <summary>
         /// Creates an instance of <see cref="SkyDriveConfigurationInfo"/> class.

@@ -244,7 +244,7 @@ namespace Net.Tortevik.Destination.SkyDrive
                     log.Trace("GetAuthInfo. Time to access token expiration (1): \"{0}\"", toExpire);
                     // Cheap check without the lock; most calls end here when the token still has
                     // time left.
-                    if (toExpire < SkyDriveConfigurationInfo.RefreshTokeTimeAlert)
+                    if (toExpire < SkyDriveConfigurationInfo.RefreshTokenTimeAlert)
                     {
                         // Maybe the token must be updated
                         lock (_syncRoot)
@@ -258,7 +258,7 @@ namespace Net.Tortevik.Destination.SkyDrive
                             {
                                 toExpire = result.AccessTokenExpirationUtc - DateTime.UtcNow;
                                 log.Trace("GetAuthInfo. Time to access token expiration (2): \"{0}\"", toExpire);
-                                if (toExpire < SkyDriveConfigurationInfo.RefreshTokeTimeAlert)
+                                if (toExpire < SkyDriveConfigurationInfo.RefreshTokenTimeAlert)
                                 {
                                     // A refresh is needed to update the token
                                     log.Trace("GetAuthInfo. Refreshing the authorization token...");

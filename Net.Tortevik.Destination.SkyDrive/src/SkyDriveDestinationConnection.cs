@@ -78,7 +78,7 @@ namespace Net.Tortevik.Destination.SkyDrive
             if (result != null)
             {
                 var now = DateTime.UtcNow;
-                if (result.AccessTokenExpirationUtc - now < SkyDriveConfigurationInfo.RefreshTokeTimeAlert)
+                if (result.AccessTokenExpirationUtc - now < SkyDriveConfigurationInfo.RefreshTokenTimeAlert)
                 {
                     result = AuthInfo.RequestRefresh(result);
                     var cfg = Destination.Configuration as SkyDriveDestinationConfiguration;
