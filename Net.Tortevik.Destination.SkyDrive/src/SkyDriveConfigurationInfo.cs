@@ -121,8 +121,7 @@ namespace Net.Tortevik.Destination.SkyDrive
                     if (_userInfo == null)
                     {
                         var provider = new Provider(() => authToken);
-                        var result = provider.UserInfo;
-                        _userInfo = result;
+                        _userInfo = provider.UserInfo;
                     }
                 }
             }

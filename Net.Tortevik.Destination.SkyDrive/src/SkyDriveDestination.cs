@@ -142,8 +142,7 @@ namespace Net.Tortevik.Destination.SkyDrive
                                                  {
                                                      ErrorText = string.Empty;
                                                      
-                                                     var pTextText = args.Result as string;
-                                                     Text = pTextText;
+                                                     Text = args.Result as string;
 
                                                      TextErrorMessage.Text = string.Empty;
                                                      Consistency.PostRemoveConsistencyMessage(TextErrorMessage);

@@ -29,8 +29,7 @@ namespace Net.Tortevik.Destination.SkyDrive
             try
             {
                 // A token already held means the connection is open; nothing is reloaded.
-                var authInfo = _authInfo;
-                if (authInfo == null)
+                if (_authInfo == null)
                 {
                     var configuration = Destination.Configuration as SkyDriveDestinationConfiguration;
                     // Loads the stored token (refreshing it if due) and keeps it for this

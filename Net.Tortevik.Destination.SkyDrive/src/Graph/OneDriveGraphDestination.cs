@@ -98,8 +98,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Graph {
         } else {
           ErrorText = string.Empty;
 
-          var text = args.Result as string;
-          Text = text;
+          Text = args.Result as string;
 
           TextErrorMessage.Text = string.Empty;
           Consistency.PostRemoveConsistencyMessage(TextErrorMessage);
