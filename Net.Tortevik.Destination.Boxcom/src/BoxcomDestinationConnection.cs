@@ -63,9 +63,9 @@ namespace Net.Tortevik.Destination.Boxcom {
             if (result != null) {
                 log.Trace("GetAuthToken. Auth token is specified.");
                 //check expure
-                DateTime expureTime = DateTime.UtcNow;
+                DateTime now = DateTime.UtcNow;
                 // The refresh here does not take the configuration's lock.
-                if (result.AccessTokenExpirationUtc - expureTime < BoxcomConfigurationInfo.RefreshTokenTimeAlert) {
+                if (result.AccessTokenExpirationUtc - now < BoxcomConfigurationInfo.RefreshTokenTimeAlert) {
                     log.Trace("GetAuthToken. Refreshing the token...");
                     result = AuthToken.RequestRefresh(result);
 

@@ -17,8 +17,8 @@ namespace Net.Tortevik.Destination.Boxcom.Business
             JToken token = data.GetValue(propertyName);
             // Present but unconvertible values still throw from Value<T>; only absence falls back
             // to defValue.
-            T rsult = token != null ? token.Value<T>() : defValue;
-            return rsult;
+            T result = token != null ? token.Value<T>() : defValue;
+            return result;
         }
 
         public static DateTime? GetDateTimeValue(this JObject data, String propertyName)

@@ -153,9 +153,9 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
             // box raises this again, but the same value is then set, which raises no further
             // change.
             if ( e.PropertyName == "MaxFileSize" ) {
-                var boxcomConfigurationInfo = sender as BoxcomDestinationConfiguration;
-                long maxSize = boxcomConfigurationInfo.MaxFileSize != null
-                               ? ( long )boxcomConfigurationInfo.MaxFileSize
+                var boxcomConfiguration = sender as BoxcomDestinationConfiguration;
+                long maxSize = boxcomConfiguration.MaxFileSize != null
+                               ? ( long )boxcomConfiguration.MaxFileSize
                                : 0;
                 maxFileSizeNumericUpDown.Value = maxSize / ( 1024 * 1024 );
             }
