@@ -79,7 +79,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
         public BoxFolderInfo RequestRootFolder()
         {
             // "0" is used as the id of the root folder. Only the first 100 entries are requested.
-            var result = Provider.RequestFolderInfo("0", 100);
+            var result = Provider.RequestFolderInfo(BoxFolderInfo.RootFolderId, 100);
             return result;
         }
 

@@ -126,7 +126,7 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
             // becomes 2621440 bytes.
             configuration.MaxFileSize = string.IsNullOrEmpty( maxFileSizeNumericUpDown.Text )
                 ? null 
-                : ( long? )( Math.Round( maxFileSizeNumericUpDown.Value, maxFileSizeNumericUpDown.DecimalPlaces ) * 1024 * 1024 );
+                : ( long? )( Math.Round( maxFileSizeNumericUpDown.Value, maxFileSizeNumericUpDown.DecimalPlaces ) * BoxcomConfigurationInfo.Mb );
         }
 
         public int LicenseLevel { get; set; }
@@ -141,7 +141,7 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
                                : 0;
             // Setting Value raises MaxFileSizeNumericUpDownValueChanged, which writes the value
             // back to the configuration; 0 is written back as null.
-            maxFileSizeNumericUpDown.Value = maxSize / ( 1024 * 1024 );
+            maxFileSizeNumericUpDown.Value = maxSize / BoxcomConfigurationInfo.Mb;
         }
 
         private void UnbindConfiguration() {
@@ -157,7 +157,7 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
                 long maxSize = boxcomConfiguration.MaxFileSize != null
                                ? ( long )boxcomConfiguration.MaxFileSize
                                : 0;
-                maxFileSizeNumericUpDown.Value = maxSize / ( 1024 * 1024 );
+                maxFileSizeNumericUpDown.Value = maxSize / BoxcomConfigurationInfo.Mb;
             }
         }
 
@@ -268,7 +268,7 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
             // The advanced group opens on bind unless the split size is exactly 100 MB (104857600
             // bytes). A null size also opens it.
             var advancedVisible = configuration != null
-                                  && configuration.MaxFileSize != 100 * 1024 * 1024;
+                                  && configuration.MaxFileSize != BoxcomConfigurationInfo.DefaultMaxFileSize;
 
             return advancedVisible;
         }
@@ -283,7 +283,7 @@ namespace Net.Tortevik.Destination.Boxcom.Controls {
                 var control = sender as NumericUpDown;
                 // The rounded value is cast to long before scaling, so any fraction is dropped:
                 // 2.5 MB is stored as 2 MB. A value of 0 stores null, meaning no split.
-                var newValue = ( long )Math.Round( control.Value, control.DecimalPlaces ) * 1024 * 1024;
+                var newValue = ( long )Math.Round( control.Value, control.DecimalPlaces ) * BoxcomConfigurationInfo.Mb;
                 configuration.MaxFileSize = newValue > 0
                                                 ? ( long? )newValue
                                                 : default( long? );
