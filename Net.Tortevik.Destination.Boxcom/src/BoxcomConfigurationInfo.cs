@@ -120,8 +120,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                 lock (_syncRoot) {
                     if (_userInfo == null) {
                         var provider = new Provider(() => authToken);
-                        BoxUserInfo userInfo = provider.GetUserInfo();
-                        _userInfo = userInfo;
+                        _userInfo = provider.GetUserInfo();
                     }
                 }
             }

@@ -95,8 +95,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                                               Consistency.PostAddConsistencyMessage(TextErrorMessage);
                                           } else {
                                               ErrorText = String.Empty;
-                                              var text = args.Result as string;
-                                              Text = text;
+                                              Text = args.Result as string;
 
                                               TextErrorMessage.Text = string.Empty;
                                               Consistency.PostRemoveConsistencyMessage(TextErrorMessage);

@@ -21,8 +21,7 @@ namespace Net.Tortevik.Destination.Boxcom {
             Logger log = Log;
             log.Debug("OpenConnection");
             try {
-                AuthToken authToken = _authToken;
-                if (authToken == null) {
+                if (_authToken == null) {
                     log.Trace("OpenConnection. Auth token is null.");
                     var destinationConfiguration = (BoxcomDestinationConfiguration)Destination.Configuration;
                     SetAuthToken(destinationConfiguration.GetAuthToken());

@@ -109,9 +109,7 @@ namespace Net.Tortevik.Destination.Boxcom.Controls
             var jd = GetJobDescription();
             // With no callback or a null job description the text stays as it is, {0} included;
             // otherwise the product name fills {0}.
-            var t = jd != null ? String.Format(MessageLabel, jd.ProductName) : textBox1.Text;
-
-            textBox1.Text = t;
+            textBox1.Text = jd != null ? String.Format(MessageLabel, jd.ProductName) : textBox1.Text;
         }
 
         /// <summary>
