@@ -136,7 +136,7 @@ namespace Net.Tortevik.Destination.Boxcom {
         /// <summary>
         /// True once user info is cached, so callers can copy it without causing a remote call.
         /// </summary>
-        internal bool IsUserInfoDefiled {
+        internal bool IsUserInfoDefined {
             get { return _userInfo != null; }
         }
     }

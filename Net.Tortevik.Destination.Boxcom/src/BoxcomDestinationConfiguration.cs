@@ -107,7 +107,7 @@ namespace Net.Tortevik.Destination.Boxcom {
             cfg.Path = Path;
             cfg.MaxFileSize = MaxFileSize;
             var info=(BoxcomConfigurationInfo)cfg.ConfigurationInfo;
-            if (((BoxcomConfigurationInfo)ConfigurationInfo).IsUserInfoDefiled) {
+            if (((BoxcomConfigurationInfo)ConfigurationInfo).IsUserInfoDefined) {
                 info.SetUserInfo(((BoxcomConfigurationInfo)ConfigurationInfo).GetUserInfo());
             }
         }
