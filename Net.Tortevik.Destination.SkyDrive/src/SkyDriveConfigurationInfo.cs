@@ -131,7 +131,7 @@ namespace Net.Tortevik.Destination.SkyDrive
             return _userInfo;
         }
 
-        internal bool IsUserInfoDefiled
+        internal bool IsUserInfoDefined
         {
             get { return _userInfo != null; }
         }

@@ -144,7 +144,7 @@ namespace Net.Tortevik.Destination.SkyDrive
             var info = ConfigurationInfo as SkyDriveConfigurationInfo;
             // User info is copied only if already fetched, so cloning never triggers a network
             // lookup.
-            if (info.IsUserInfoDefiled)
+            if (info.IsUserInfoDefined)
             {
                 var resultInfo = configuration.ConfigurationInfo as SkyDriveConfigurationInfo;
                 resultInfo.SetUserInfo(info.GetUserInfo());
