@@ -70,13 +70,13 @@ namespace Net.Tortevik.Destination.Dropbox
                     TextErrorMessage.Text = string.Empty;
                     Consistency.PostRemoveConsistencyMessage(TextErrorMessage);
                 }
-                catch (Exception еx)
+                catch (Exception ex)
                 {
                     // After the OAuth1 API closing time every failure is shown as that closure
                     // rather than the underlying message.
                     var message = DateTime.UtcNow >= ServiceConnection.Api1ClosedAt
                         ? Business.Resources.LocalStrings.DropboxApi1ClosedErrorMessage
-                        : ExceptionTool.GetFullMessage(еx);
+                        : ExceptionTool.GetFullMessage(ex);
 
                     result = LocalStrings.ErrorHint;
 
