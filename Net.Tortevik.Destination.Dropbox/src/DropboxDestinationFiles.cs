@@ -60,8 +60,8 @@ namespace Net.Tortevik.Destination.Dropbox
             if (string.IsNullOrEmpty(path))
                 return true;
 
-            var conn = GetDropboxConfiguration();
-            var token = conn.Auth2Token;
+            var configuration = GetDropboxConfiguration();
+            var token = configuration.Auth2Token;
 
             bool isExists;
 
@@ -73,9 +73,9 @@ namespace Net.Tortevik.Destination.Dropbox
             {
                 log.Trace("{0}. Requesting the folder information...", "DoIsFolderExists");
 
-                var containerFactory = new DropboxClient(token.ToTokenInfo);
+                var client = new DropboxClient(token.ToTokenInfo);
                 var request = new FolderInfoRequest(path); 
-                var response = request.Request(containerFactory);
+                var response = request.Request(client);
                 
                 isExists = response.Data != null && response.Data.IsDir;
             }
@@ -284,16 +284,16 @@ namespace Net.Tortevik.Destination.Dropbox
                     request.FileTransferError += errorHandler;
                     request.FileTransferProgress += progressHandler;
 
-                    var containerFactory = new DropboxClient(() => auth2Token.ToTokenInfo());
+                    var client = new DropboxClient(() => auth2Token.ToTokenInfo());
 
                     Exception spaceCheckingException;
                     // The free-space check runs before any bytes are sent.
-                    if (!CheckFileBeforeUploading(localFile, containerFactory, out spaceCheckingException))
+                    if (!CheckFileBeforeUploading(localFile, client, out spaceCheckingException))
                     {
                         throw new DestinationException(MessageCodes.SpaceCheckError, "Destination error", spaceCheckingException, false);
                     }
 
-                    var uploadResponse = request.Request(containerFactory);
+                    var uploadResponse = request.Request(client);
 
                     if (uploadResponse.Data == null)
                     {
@@ -321,10 +321,10 @@ namespace Net.Tortevik.Destination.Dropbox
                     Log.Trace("{0} OAuth2 token has been retrieved. AccessTokenLen: \"{1}\"; TokenType: \"{2}\"",
                         "DoUploadFile", string.IsNullOrEmpty(auth2Token.AccessToken) ? 0 : auth2Token.AccessToken.Length, auth2Token.TokenType);
 
-                    var containerFactory = new DropboxClient(() => auth2Token.ToTokenInfo());
+                    var client = new DropboxClient(() => auth2Token.ToTokenInfo());
 
                     Exception spaceCheckingException;
-                    if (!CheckFileBeforeUploading(localFile, containerFactory, out spaceCheckingException))
+                    if (!CheckFileBeforeUploading(localFile, client, out spaceCheckingException))
                     {
                         throw new DestinationException(MessageCodes.SpaceCheckError, "Destination error", spaceCheckingException, false);
                     }
@@ -338,7 +338,7 @@ namespace Net.Tortevik.Destination.Dropbox
                         request.FileTransferError += errorHandler;
                         request.FileTransferProgress += progressHandler;
                         
-                        var uploadResponse = request.Request(containerFactory);
+                        var uploadResponse = request.Request(client);
 
                         if (uploadResponse.Data == null)
                         {
@@ -361,7 +361,7 @@ namespace Net.Tortevik.Destination.Dropbox
 
                         var request = new DisableTokenRequest();
 
-                        request.Request(containerFactory);
+                        request.Request(client);
                     }
                 }
             }
