@@ -145,7 +145,7 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                 RemotePath,
                 ChunkSize);
 
-            var request = client.ContentClient;
+            var contentClient = client.ContentClient;
             // An empty id means no chunk has been accepted yet; the first successful reply
             // supplies the id that later chunks and the commit must send.
             var uploadId = string.Empty;
@@ -190,10 +190,10 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                     // The last, short chunk is copied to an array of exactly count bytes, because
                     // the whole array is sent as the request body and stale bytes beyond count
                     // must not be uploaded.
-                    var bufferr = count < buffer.Length ? CreateArray(buffer, 0, count) : buffer;
+                    var chunk = count < buffer.Length ? CreateArray(buffer, 0, count) : buffer;
                     while (true)
                     {
-                        Log.Trace("Request: Uploading a file part. File: \"{0}\"; Offset: \"{1}\"; Length: \"{2}\"", fileInfo.FullName, n, bufferr.Length);
+                        Log.Trace("Request: Uploading a file part. File: \"{0}\"; Offset: \"{1}\"; Length: \"{2}\"", fileInfo.FullName, n, chunk.Length);
 
                         // Only the first chunk is sent without upload_id, which makes the server
                         // open a new session; later chunks add to it.
@@ -213,11 +213,11 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                         req
                             .AddParameter(ServiceConnection.CreateApiVersionParameter())
                             .AddParameter("offset", n, ParameterType.QueryString)
-                            .AddParameter("application/octet-stream", bufferr, ParameterType.RequestBody);
+                            .AddParameter("application/octet-stream", chunk, ParameterType.RequestBody);
 
                         try
                         {
-                            var hres = request.Execute<ChunkUploadInfo>(req);
+                            var hres = contentClient.Execute<ChunkUploadInfo>(req);
                             if (hres.StatusCode != HttpStatusCode.OK)
                             {
                                 Log.Error("Request. Unexpected status code (1). StatusCode: \"{0}\"; Content: \"{1}\"; ErrorMessage: \"{2}\"", hres.StatusCode, hres.Content, hres.ErrorMessage);
@@ -315,10 +315,10 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                     try
                     {
                         Log.Trace("Request: Commiting the upload. UploadId: \"{0}\"", uploadId);
-                        var hres = request.Execute<DropboxFileInfo>(reqCmt);
+                        var hres = contentClient.Execute<DropboxFileInfo>(reqCmt);
                         // The reply is parsed before the status check; on a failure status the
                         // parsed value is thrown away.
-                        var fileInfo2 = ResponseData.ProcessResponse(hres);
+                        var remoteFileInfo = ResponseData.ProcessResponse(hres);
                         if (hres.StatusCode != HttpStatusCode.OK)
                         {
                             Log.Error("Request. Unexpected status code (1). StatusCode: \"{0}\"; Content: \"{1}\"; ErrorMessage: \"{2}\"", hres.StatusCode, hres.Content, hres.ErrorMessage);
@@ -334,9 +334,9 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                             );
                         }
 
-                        var res2 = new DropboxResponse<DropboxFileInfo>(fileInfo2);
-                        Log.Trace("Request: File uploaded. Path: \"{0}\"", fileInfo2 == null ? "null" : fileInfo2.Path);
-                        return res2;
+                        var result = new DropboxResponse<DropboxFileInfo>(remoteFileInfo);
+                        Log.Trace("Request: File uploaded. Path: \"{0}\"", remoteFileInfo == null ? "null" : remoteFileInfo.Path);
+                        return result;
                     }
                     catch (Exception e)
                     {
