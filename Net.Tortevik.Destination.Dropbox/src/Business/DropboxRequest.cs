@@ -29,12 +29,12 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                 request.RequestFormat             = DataFormat.Json;
                 // Forces JSON parsing even when the service labels the body with another content
                 // type.
-                request.OnBeforeDeserialization  += response1 => response1.ContentType = "application/json";
-                var                  response2    = Request(client, request);
+                request.OnBeforeDeserialization  += restResponse => restResponse.ContentType = "application/json";
+                var                  response     = Request(client, request);
                 // CheckResponse reports failure through its out value, which is thrown so it
                 // reaches the catch below.
-                if (!CheckResponse(response2, out var error2)) throw error2;
-                rv = CreateResponse(response2);
+                if (!CheckResponse(response, out var checkError)) throw checkError;
+                rv = CreateResponse(response);
             }
             catch (Exception error)
             {

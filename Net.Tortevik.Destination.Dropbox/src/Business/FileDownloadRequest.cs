@@ -150,17 +150,17 @@ namespace Net.Tortevik.Destination.Dropbox.Business
 
             // Metadata is fetched first only to learn the remote size, which is passed to progress
             // and error events as the total; this costs one extra round trip per download.
-            var iresponse1 = new FileInfoRequest(RemotePath).Request(client);
+            var infoResponse = new FileInfoRequest(RemotePath).Request(client);
             // A null result here covers a file the service reports as missing, because the
             // metadata request accepts NotFound as a success and leaves Data empty.
-            if (iresponse1.Data == null)
+            if (infoResponse.Data == null)
                 throw new InvalidOperationException(
                     string.Format(
                         LocalStrings.FileDownloadedIsNullErrorMessage,
                         RemotePath
                         )
                     );
-            var remoteFileLength = iresponse1.Data.Bytes;
+            var remoteFileLength = infoResponse.Data.Bytes;
 
 
             var iclient = client.ContentClient;
@@ -275,14 +275,14 @@ namespace Net.Tortevik.Destination.Dropbox.Business
             // reported here.
             if (iresponse.StatusCode != HttpStatusCode.OK)
             {
-                var error2 = string.Format
+                var errorMessage = string.Format
                 (
                     LocalStrings.FileDownloadErrorMessage,
                     iresponse.StatusCode,
                     RemotePath,
                     string.IsNullOrEmpty(iresponse.ErrorMessage) ? LocalStrings.EmptyMessageText : iresponse.ErrorMessage
                 );
-                throw new InvalidOperationException(error2);
+                throw new InvalidOperationException(errorMessage);
             }
 
             // An aborted transfer still returns a response object, with null data, instead of
