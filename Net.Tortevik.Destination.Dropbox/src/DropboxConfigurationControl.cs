@@ -203,7 +203,7 @@ namespace Net.Tortevik.Destination.Dropbox {
             OnGetJobDescription = () => this.Destination?.Configuration.JobDescription
           };
           _waitingAuthorizationControl.AuthorizationCompleted += OnAuthorizationCompleted;
-          (_waitingAuthorizationControl as WaitingAuthorizationControl).cancelLinkLabel.LinkClicked += OnAuthorizationCancelled;
+          _waitingAuthorizationControl.cancelLinkLabel.LinkClicked += OnAuthorizationCancelled;
         }
         return _waitingAuthorizationControl;
       }

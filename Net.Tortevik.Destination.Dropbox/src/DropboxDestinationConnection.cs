@@ -36,7 +36,7 @@ namespace Net.Tortevik.Destination.Dropbox
 
             // Only the built-in template with a WebClient factory gets these settings; other
             // implementations keep their defaults.
-            var template = ((AbstractOAuth1ApiBinding) (dropbox as DropboxTemplate))?.RestTemplate;
+            var template = (dropbox as DropboxTemplate)?.RestTemplate;
             var requestFactory = template?.RequestFactory as WebClientHttpRequestFactory;
             if (requestFactory != null)
             {

@@ -18,7 +18,7 @@ namespace Net.Tortevik.Destination.Dropbox
             if (!Destination.Configuration.ConfigurationInfo.IsSet)
             {
                 // Fails before connecting when no configuration has been set.
-                throw new DestinationException((int)MessageCodes.TestError, 
+                throw new DestinationException(MessageCodes.TestError, 
                     LocalStrings.DropboxConfigurationNotSetText);
             }
 
@@ -51,7 +51,7 @@ namespace Net.Tortevik.Destination.Dropbox
             }
             catch (Exception ex)
             {
-                throw new DestinationException((int)MessageCodes.TestError,
+                throw new DestinationException(MessageCodes.TestError,
                     LocalStrings.DropboxExceptionMessage, ex);
             }
             finally
