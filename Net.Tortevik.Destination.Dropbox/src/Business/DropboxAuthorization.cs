@@ -36,7 +36,7 @@ namespace Net.Tortevik.Destination.Dropbox.Business
         {
             // The authorize path is built by hand with version 1, since no RestRequest fills the
             // segment here.
-            var method = "{version}/oauth2/authorize".Replace("{version}", 1.ToString(CultureInfo.InvariantCulture));
+            var method = "{version}/oauth2/authorize".Replace("{version}", ServiceConnection.ApiVersion.ToString(CultureInfo.InvariantCulture));
             var uri = new UriBuilder($"https://api.dropbox.com/{method}")
             {
                 Query = $"response_type={GetResponseTypeString(responseType)}&client_id={AppData.GetAppKey()}&redirect_uri={Uri.EscapeDataString(AppData.GetRedirectUri())}&state={Uri.EscapeDataString(state)}",
