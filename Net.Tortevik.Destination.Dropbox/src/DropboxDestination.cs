@@ -127,8 +127,7 @@ namespace Net.Tortevik.Destination.Dropbox
                 else
                 {
                     ErrorText = string.Empty;
-                    var text = args.Result as string;
-                    Text = text;
+                    Text = args.Result as string;
                 }
 
                 IsBusy = false;

@@ -24,8 +24,7 @@ namespace Net.Tortevik.Destination.Dropbox.Business
                     lock (_syncRoot)
                         if (_client == null)
                         {
-                            var client = new RestClient("https://api.dropbox.com");
-                            _client = client;
+                            _client = new RestClient("https://api.dropbox.com");
                         }
                 return _client;
             }
