@@ -125,7 +125,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             if (applicationAuthState == null)
             {
                 const string message = "Cannot create Google Drive authorization instance";
-                var exception = new DestinationException(6001, message);
+                var exception = new DestinationException(MessageCodes.InitializationError, message);
                 if (configuration.TraceLog)
                 {
                     Destination.Logger.LogError(exception);

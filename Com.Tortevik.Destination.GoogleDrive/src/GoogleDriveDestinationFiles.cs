@@ -76,7 +76,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             }
             catch (Exception exc)
             {
-                throw new DestinationException(6003, LocalStrings.GoogleDriveDestinationException, exc);
+                throw new DestinationException(MessageCodes.FolderExistsError, LocalStrings.GoogleDriveDestinationException, exc);
             }
 
             return file != null;
@@ -91,7 +91,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             }
             catch (Exception exc)
             {
-                throw new DestinationException(6004, LocalStrings.GoogleDriveDestinationException, exc);
+                throw new DestinationException(MessageCodes.FileExistsError, LocalStrings.GoogleDriveDestinationException, exc);
             }
 
             return file != null;
@@ -105,7 +105,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             }
             catch (Exception exc)
             {
-                throw new DestinationException(6005, LocalStrings.GoogleDriveDestinationException, exc);
+                throw new DestinationException(MessageCodes.CreateFolderError, LocalStrings.GoogleDriveDestinationException, exc);
             }
         }
 
@@ -200,7 +200,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
                 // The last argument is false only for credential failures, so these are flagged
                 // differently from other upload errors.
-                throw new DestinationException(6006, LocalStrings.GoogleDriveDestinationException, exc,
+                throw new DestinationException(MessageCodes.UploadFileError, LocalStrings.GoogleDriveDestinationException, exc,
                     !exc.Message.Contains("Invalid Credentials"));
             }
         }
@@ -213,7 +213,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             }
             catch (Exception exc)
             {
-                throw new DestinationException(6007, LocalStrings.GoogleDriveDestinationException, exc);
+                throw new DestinationException(MessageCodes.DeleteFileError, LocalStrings.GoogleDriveDestinationException, exc);
             }
         }
 
@@ -226,7 +226,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             }
             catch (Exception exc)
             {
-                throw new DestinationException(6008, LocalStrings.GoogleDriveDestinationException, exc);
+                throw new DestinationException(MessageCodes.SearchFilesError, LocalStrings.GoogleDriveDestinationException, exc);
             }
 
             var result = foundFiles.ToArray();
@@ -241,7 +241,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             }
             catch (Exception exc)
             {
-                throw new DestinationException(6009, LocalStrings.GoogleDriveDestinationException, exc);
+                throw new DestinationException(MessageCodes.VerifyFilesError, LocalStrings.GoogleDriveDestinationException, exc);
             }
         }
 
@@ -763,7 +763,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             // one reuses its own.
             var driveService = connection.IsActive ? connection.DriveService : connection.CreateDriveService();
             if (driveService == null)
-                throw new DestinationException(6001, "Cannot create Google Drive serivce provider");
+                throw new DestinationException(MessageCodes.InitializationError, "Cannot create Google Drive serivce provider");
 
             return driveService;
         }
@@ -841,7 +841,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             }
             catch (Exception exc)
             {
-                throw new DestinationException(6001, LocalStrings.GoogleDriveDestinationException, exc);
+                throw new DestinationException(MessageCodes.InitializationError, LocalStrings.GoogleDriveDestinationException, exc);
             }
         }
 
