@@ -34,7 +34,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 if (configuration != null)
                 {
                     pathTextBox.Text = configuration.Path;
-                    maxFileSizeNumericUpDown.Value = (configuration.MaxFileSize ?? 0) / (1024 * 1024);
+                    maxFileSizeNumericUpDown.Value = (configuration.MaxFileSize ?? 0) / GoogleDriveConfigurationInfo.Mb;
                     chunkSizeNumericUpDown.Value = configuration.ChunkSizeMultiplier ?? 0;
                     traceLogCheckBox.Checked = configuration.TraceLog;
                 }
@@ -47,7 +47,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             var configuration = (GoogleDriveDestinationConfiguration)Configuration;
             configuration.Path = pathTextBox.Text.Trim();
             // Zero keeps no limit and the default chunk size.
-            configuration.MaxFileSize = (long)maxFileSizeNumericUpDown.Value * 1024 * 1024;
+            configuration.MaxFileSize = (long)maxFileSizeNumericUpDown.Value * GoogleDriveConfigurationInfo.Mb;
             configuration.ChunkSizeMultiplier = chunkSizeNumericUpDown.Value > 0 ? (int?)chunkSizeNumericUpDown.Value : null;
             configuration.TraceLog = traceLogCheckBox.Checked;
         }

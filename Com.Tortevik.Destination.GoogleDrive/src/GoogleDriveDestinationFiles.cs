@@ -190,7 +190,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 {
                     // если ошибка возникла из за истёкшего времени токена, выводим подсказку
 
-                    var megabytes = BytesSent / 1048576;
+                    var megabytes = BytesSent / GoogleDriveConfigurationInfo.Mb;
                     if (megabytes > 0)
                     {
                         var suggestion = string.Format(LocalStrings.SplitArchivesSuggestion, megabytes, (int)((double)megabytes * .75));
@@ -579,7 +579,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 request = driveService.Files.Insert(newFile, localStream, newFile.MimeType);
                 // 16 MB is 64 times the library's minimum chunk size of 256 KB; a custom size is
                 // always a whole multiple of that minimum.
-                request.ChunkSize = 16 * 1024 * 1024;
+                request.ChunkSize = 16 * GoogleDriveConfigurationInfo.Mb;
                 if (chunkSizeMultiplier.HasValue)
                 {
                     // A configured multiplier of zero or below is ignored and the 16 MB default
