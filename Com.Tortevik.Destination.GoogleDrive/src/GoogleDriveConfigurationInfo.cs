@@ -71,8 +71,8 @@ namespace Com.Tortevik.Destination.GoogleDrive
                                 GoogleDriveDestinationConnection connection = backupDestination.Connection as GoogleDriveDestinationConnection;
                                 NativeApplicationClient x = new NativeApplicationClient(
 									GoogleAuthenticationServer.Description,
-									"YOUR_CLIENT_ID.apps.googleusercontent.com",
-									"YOUR_CLIENT_SECRET");
+									ClientCredentials.ClientId,
+									ClientCredentials.ClientSecret);
 								OAuth2Authenticator<NativeApplicationClient> authenticator = new OAuth2Authenticator<NativeApplicationClient>(x, connection.GetAuthorization);
                                 UserinfoService oauth = new UserinfoService(
 								    new BaseClientService.Initializer()

@@ -91,7 +91,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                     {
                         if (_client == null)
                         {
-                            _client = new NativeApplicationClient(GoogleAuthenticationServer.Description, "YOUR_CLIENT_ID.apps.googleusercontent.com", "YOUR_CLIENT_SECRET");
+                            _client = new NativeApplicationClient(GoogleAuthenticationServer.Description, ClientCredentials.ClientId, ClientCredentials.ClientSecret);
                         }
                     }
                 }
@@ -170,12 +170,12 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 return;
             }
             IConfigurationInfo<IDestinationConfiguration> info = Destination.Configuration.ConfigurationInfo;
-            info.SaveExternalCommonData("Info.AccessToken", authState.AccessToken);
+            info.SaveExternalCommonData(GoogleDriveConfigurationInfo.ExternalParamAccessToken, authState.AccessToken);
             // Expiry and issue times are written without an offset; they are read back with
             // DateTime.Parse, so the stored text must stay in this format.
-            if (authState.AccessTokenExpirationUtc != null) info.SaveExternalCommonData("Info.AccessTokenExpirationUtc", authState.AccessTokenExpirationUtc.Value.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss"));
-            if (authState.AccessTokenIssueDateUtc != null) info.SaveExternalCommonData("Info.AccessTokenIssueDateUtc", authState.AccessTokenIssueDateUtc.Value.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss"));
-            info.SaveExternalCommonData("Info.RefreshToken", authState.RefreshToken);
+            if (authState.AccessTokenExpirationUtc != null) info.SaveExternalCommonData(GoogleDriveConfigurationInfo.ExternalParamAccessTokenExpirationUtc, authState.AccessTokenExpirationUtc.Value.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss"));
+            if (authState.AccessTokenIssueDateUtc != null) info.SaveExternalCommonData(GoogleDriveConfigurationInfo.ExternalParamAccessTokenIssueDateUtc, authState.AccessTokenIssueDateUtc.Value.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss"));
+            info.SaveExternalCommonData(GoogleDriveConfigurationInfo.ExternalParamRefreshToken, authState.RefreshToken);
         }
 
         /// <summary>
@@ -190,20 +190,20 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 Destination.Logger.LogDebug(string.Format("{0} \tLoad authorization state", Destination.Name));
             }
             IConfigurationInfo<IDestinationConfiguration> info = Destination.Configuration.ConfigurationInfo;
-            var refreshToken = info.LoadExternalCommonData("Info.RefreshToken", string.Empty);
+            var refreshToken = info.LoadExternalCommonData(GoogleDriveConfigurationInfo.ExternalParamRefreshToken, string.Empty);
             if (string.IsNullOrEmpty(refreshToken))
             {
                 Destination.Logger.LogError(string.Format("{0}: Cannot load refresh token", Destination.Name));
                 return null;
             }
-            var accessToken = info.LoadExternalCommonData("Info.AccessToken", string.Empty);
+            var accessToken = info.LoadExternalCommonData(GoogleDriveConfigurationInfo.ExternalParamAccessToken, string.Empty);
             if (string.IsNullOrEmpty(accessToken))
             {
                 Destination.Logger.LogError(string.Format("{0}: Cannot load access token", Destination.Name));
                 return null;
             }
-            var tokenExpirationTimeUtc = info.LoadExternalCommonData("Info.AccessTokenExpirationUtc", string.Empty);
-            var accessTokenIssueDateUtc = info.LoadExternalCommonData("Info.AccessTokenIssueDateUtc", string.Empty);
+            var tokenExpirationTimeUtc = info.LoadExternalCommonData(GoogleDriveConfigurationInfo.ExternalParamAccessTokenExpirationUtc, string.Empty);
+            var accessTokenIssueDateUtc = info.LoadExternalCommonData(GoogleDriveConfigurationInfo.ExternalParamAccessTokenIssueDateUtc, string.Empty);
 
             // Set Google Drive scope
             var set1 = DriveService.Scopes.Drive.GetStringValue();
