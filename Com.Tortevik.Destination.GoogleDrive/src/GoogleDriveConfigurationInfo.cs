@@ -69,11 +69,11 @@ namespace Com.Tortevik.Destination.GoogleDrive
                             {
                                 IBackupDestination backupDestination = this.Configuration.CreateDestination();
                                 GoogleDriveDestinationConnection connection = backupDestination.Connection as GoogleDriveDestinationConnection;
-                                NativeApplicationClient x = new NativeApplicationClient(
+                                NativeApplicationClient client = new NativeApplicationClient(
 									GoogleAuthenticationServer.Description,
 									ClientCredentials.ClientId,
 									ClientCredentials.ClientSecret);
-								OAuth2Authenticator<NativeApplicationClient> authenticator = new OAuth2Authenticator<NativeApplicationClient>(x, connection.GetAuthorization);
+								OAuth2Authenticator<NativeApplicationClient> authenticator = new OAuth2Authenticator<NativeApplicationClient>(client, connection.GetAuthorization);
                                 UserinfoService oauth = new UserinfoService(
 								    new BaseClientService.Initializer()
 								    {

@@ -117,10 +117,10 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 }
                 catch (Exception ex)
                 {
-                    var ex1 = ExceptionTool.GetFullMessage(ex);
-                    ErrorText = ex1;
+                    var fullMessage = ExceptionTool.GetFullMessage(ex);
+                    ErrorText = fullMessage;
                     text = LocalStrings.ErrorHint;
-                    TextErrorMessage.Text = ex1;
+                    TextErrorMessage.Text = fullMessage;
                     Consistency.PostAddConsistencyMessage(TextErrorMessage);
                 }
             }

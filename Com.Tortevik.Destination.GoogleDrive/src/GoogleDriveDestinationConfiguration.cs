@@ -117,10 +117,10 @@ namespace Com.Tortevik.Destination.GoogleDrive
             set
             {
                 var configurationInfo = ConfigurationInfo as GoogleDriveConfigurationInfo;
-                var fileFileSize = configurationInfo.MaxFileSize;
+                var maxFileSize = configurationInfo.MaxFileSize;
                 // Compares against the stored value before zero is mapped to null, so assigning 0
                 // when null is stored still calls SetMaxFileSize and raises the event.
-                if ((fileFileSize != value))
+                if ((maxFileSize != value))
                 {
                     configurationInfo.SetMaxFileSize(value == 0 ? null : value);
                     RaisePropertyChanged("MaxFileSize");

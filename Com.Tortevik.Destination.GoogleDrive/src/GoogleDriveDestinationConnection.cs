@@ -111,15 +111,15 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 Destination.Logger.LogDebug(string.Format("{0} \tCreate authorization", Destination.Name));
             }
             // Set Google Drive scope
-            var set1 = DriveService.Scopes.Drive.GetStringValue();
-            var set2 = Oauth2Service.Scopes.UserinfoEmail.GetStringValue();
+            var driveScope = DriveService.Scopes.Drive.GetStringValue();
+            var userinfoScope = Oauth2Service.Scopes.UserinfoEmail.GetStringValue();
             // The out-of-band redirect shows the authorization code to the user instead of calling
             // back to a local address.
-            var state = new AuthorizationState(new[] { set1, set2 }){ Callback = new Uri("urn:ietf:wg:oauth:2.0:oob") };
+            var state = new AuthorizationState(new[] { driveScope, userinfoScope }){ Callback = new Uri("urn:ietf:wg:oauth:2.0:oob") };
             var client = Client;
-            var authState = client.RequestUserAuthorization(state);
+            var authUri = client.RequestUserAuthorization(state);
 
-            var args = new InitializeAuthorizationEventArgs(authState, client, state);
+            var args = new InitializeAuthorizationEventArgs(authUri, client, state);
             RaiseOnInitializeAuthorization(args);
             var applicationAuthState = args.Result;
             if (applicationAuthState == null)
@@ -206,9 +206,9 @@ namespace Com.Tortevik.Destination.GoogleDrive
             var accessTokenIssueDateUtc = info.LoadExternalCommonData(GoogleDriveConfigurationInfo.ExternalParamAccessTokenIssueDateUtc, string.Empty);
 
             // Set Google Drive scope
-            var set1 = DriveService.Scopes.Drive.GetStringValue();
-            var set2 = Oauth2Service.Scopes.UserinfoEmail.GetStringValue();
-            var state = new AuthorizationState(new[] { set1, set2 })
+            var driveScope = DriveService.Scopes.Drive.GetStringValue();
+            var userinfoScope = Oauth2Service.Scopes.UserinfoEmail.GetStringValue();
+            var state = new AuthorizationState(new[] { driveScope, userinfoScope })
             {
                 AccessToken = accessToken,
                 RefreshToken = refreshToken,

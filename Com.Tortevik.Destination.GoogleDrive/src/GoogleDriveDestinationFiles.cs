@@ -535,15 +535,15 @@ namespace Com.Tortevik.Destination.GoogleDrive
             var driveService = GetDriveService();
 
             // получаем свободное место на диске
-            var dictInfo = driveService.About.Get().Fetch();
+            var about = driveService.About.Get().Fetch();
             // The free-space check is skipped when the account reports no quota figures or they do
             // not parse, so an unlimited or unreported quota never blocks an upload.
-            if (!string.IsNullOrEmpty(dictInfo.QuotaBytesTotal) &&
-                !string.IsNullOrEmpty(dictInfo.QuotaBytesUsedAggregate))
+            if (!string.IsNullOrEmpty(about.QuotaBytesTotal) &&
+                !string.IsNullOrEmpty(about.QuotaBytesUsedAggregate))
             {
                 Int64 quotaBytesTotal, quotaBytesUsedAggregate;
-                if (Int64.TryParse(dictInfo.QuotaBytesTotal, out quotaBytesTotal) &&
-                    Int64.TryParse(dictInfo.QuotaBytesUsedAggregate, out quotaBytesUsedAggregate))
+                if (Int64.TryParse(about.QuotaBytesTotal, out quotaBytesTotal) &&
+                    Int64.TryParse(about.QuotaBytesUsedAggregate, out quotaBytesUsedAggregate))
                 {
                     var freeBytes = quotaBytesTotal - quotaBytesUsedAggregate;
                     // Uses >= so a file that would use the last free byte exactly is rejected too.
@@ -900,7 +900,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             {
                 if (_rootFolder == null)
                 {
-                    var dictInfo = About;
+                    var about = About;
 
                     var config = GetConfiguration();
                     if (config.TraceLog) Destination.Logger.LogDebug($"{Destination.Name} \tGet root folder");
@@ -908,7 +908,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                     var driveService = GetDriveService();
                     // Reading About first loads the account info if it is missing, so the root id
                     // is always available here; both are then kept until authorization changes.
-                    var requestForGet = driveService.Files.Get(dictInfo.RootFolderId);
+                    var requestForGet = driveService.Files.Get(about.RootFolderId);
                     _rootFolder = requestForGet.Fetch();
                 }
                 return _rootFolder;
