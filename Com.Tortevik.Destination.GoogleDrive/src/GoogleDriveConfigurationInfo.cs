@@ -4,9 +4,7 @@ using Net.Tortevik.Destination.Core;
 using Google.Apis.Authentication.OAuth2.DotNetOpenAuth;
 using Google.Apis.Authentication.OAuth2;
 using Google.Apis.Services;
-using UserinfoService = Google.Apis.Oauth2.v2.Oauth2Service;
-using UserinfoResource = Google.Apis.Oauth2.v2.UserinfoResource;
-using GetUserinfoRequest = Google.Apis.Oauth2.v2.UserinfoResource.GetRequest;
+using Google.Apis.Oauth2.v2;
 
 namespace Com.Tortevik.Destination.GoogleDrive
 {
@@ -74,7 +72,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 									ClientCredentials.ClientId,
 									ClientCredentials.ClientSecret);
 								OAuth2Authenticator<NativeApplicationClient> authenticator = new OAuth2Authenticator<NativeApplicationClient>(client, connection.GetAuthorization);
-                                UserinfoService oauth = new UserinfoService(
+                                Oauth2Service oauth = new Oauth2Service(
 								    new BaseClientService.Initializer()
 								    {
 									    Authenticator = authenticator
