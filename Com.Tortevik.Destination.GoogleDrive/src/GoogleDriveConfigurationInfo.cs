@@ -159,8 +159,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             {
                 // The target counts as set if it is authorized or has a path; any exception counts
                 // as not set.
-                bool isSet = this.IsAuthorized() || !string.IsNullOrEmpty(configuration.Path);
-                return isSet;
+                return this.IsAuthorized() || !string.IsNullOrEmpty(configuration.Path);
             }
             catch (Exception)
             {

@@ -170,8 +170,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                     else
                     {
                         // ErrorText stays as EvaluateText set it.
-                        var text = args.Result as string;
-                        Text = text;
+                        Text = args.Result as string;
                     }
                     IsBusy = false;
                 };
@@ -187,26 +186,22 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
         protected override IDestinationConnection CreateConnection()
         {
-            var connection = new GoogleDriveDestinationConnection(this);
-            return connection;
+            return new GoogleDriveDestinationConnection(this);
         }
 
         protected override IDestinationConsistency CreateConsistency()
         {
-            var consistency = new GoogleDriveDestinationConsistency(this);
-            return consistency;
+            return new GoogleDriveDestinationConsistency(this);
         }
 
         protected override IDestinationFiles CreateDestinationFiles()
         {
-            var files = new GoogleDriveDestinationFiles(this);
-            return files;
+            return new GoogleDriveDestinationFiles(this);
         }
 
         protected override IDestinationTest CreateTest()
         {
-            var test = new GoogleDriveDestinationTest(this);
-            return test;
+            return new GoogleDriveDestinationTest(this);
         }
 
         /// <summary>

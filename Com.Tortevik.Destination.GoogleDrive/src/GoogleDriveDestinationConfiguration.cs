@@ -33,14 +33,12 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
         protected override IConfigurationInfo<IDestinationConfiguration> DoCreateConfigurationInfo()
         {
-            var configurationInfo = new GoogleDriveConfigurationInfo(this);
-            return configurationInfo;
+            return new GoogleDriveConfigurationInfo(this);
         }
 
         protected override IBackupDestination DoCreateDestination()
         {
-            var destination = new GoogleDriveDestination { Configuration = this };
-            return destination;
+            return new GoogleDriveDestination { Configuration = this };
         }
 
         #endregion
@@ -49,8 +47,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
         protected override Control CreateConfigurationControl()
         {
-            var control = new GoogleDriveConfigurationControl();
-            return control;
+            return new GoogleDriveConfigurationControl();
         }
 
         #endregion
@@ -60,8 +57,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
         /// </summary>
         protected override DestinationConfigurationBase CreateClone()
         {
-            var configuration = new GoogleDriveDestinationConfiguration(DestinationId);
-            return configuration;
+            return new GoogleDriveDestinationConfiguration(DestinationId);
         }
 
         /// <summary>

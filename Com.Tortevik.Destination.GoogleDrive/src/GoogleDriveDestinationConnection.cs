@@ -75,8 +75,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             // The authenticator calls GetAuthorization whenever the service needs a token, so
             // every request path goes through the refresh logic.
             var authenticator = new OAuth2Authenticator<NativeApplicationClient>(Client, GetAuthorization);
-            var service = new DriveService(new BaseClientService.Initializer {Authenticator = authenticator});
-            return service;
+            return new DriveService(new BaseClientService.Initializer {Authenticator = authenticator});
         }
 
         internal static NativeApplicationClient Client
@@ -267,8 +266,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
         internal bool ForceRefreshAuthorization(bool forcibly)
         {
-            var result = RefreshAuthorization(Client, AuthorizationState, forcibly);
-            return result;
+            return RefreshAuthorization(Client, AuthorizationState, forcibly);
         }
 
         internal IAuthorizationState GetAuthorization(NativeApplicationClient client)
@@ -299,8 +297,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
         private GoogleDriveDestinationConfiguration GetConfiguration()
         {
-            var result = Destination.Configuration as GoogleDriveDestinationConfiguration;
-            return result;
+            return Destination.Configuration as GoogleDriveDestinationConfiguration;
         }
     }
 }

@@ -229,8 +229,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                 throw new DestinationException(MessageCodes.SearchFilesError, LocalStrings.GoogleDriveDestinationException, exc);
             }
 
-            var result = foundFiles.ToArray();
-            return result;
+            return foundFiles.ToArray();
         }
 
         protected override bool DoVerifyFile(FileInfo localFile, string remotePath, out string message)
@@ -247,8 +246,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
         public override string GetDestinationTextToLog(string destinationText)
         {
-            var text = $"{Destination.Name}:{destinationText}";
-            return text;
+            return $"{Destination.Name}:{destinationText}";
         }
 
         #endregion
@@ -257,8 +255,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
         private GoogleDriveDestinationConnection GetGoogleDriveConnection()
         {
-            var connection = Destination.Connection as GoogleDriveDestinationConnection;
-            return connection;
+            return Destination.Connection as GoogleDriveDestinationConnection;
         }        
 
         /// <summary>
@@ -922,8 +919,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
         private GoogleDriveDestinationConfiguration GetConfiguration()
         {
-            var result = Destination.Configuration as GoogleDriveDestinationConfiguration;
-            return result;
+            return Destination.Configuration as GoogleDriveDestinationConfiguration;
         }
 
         private static string EscapeQueryValue(string value)

@@ -84,9 +84,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             string testFileName = string.Format(
                 CultureInfo.InvariantCulture, "SQLBF_Test_{0}", Path.GetRandomFileName());
             string testFilePath = Path.Combine(Path.GetTempPath(), testFileName);
-            var testFile = new FileInfo(testFilePath);
-
-            return testFile;
+            return new FileInfo(testFilePath);
         }
 
         #endregion
